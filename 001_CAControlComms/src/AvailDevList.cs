@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using com.elrolia.gate.common;
 
 namespace CAControlComms
 {
@@ -53,7 +52,7 @@ namespace CAControlComms
             elem.SetAttribute("responseType", "AckNak");
 
             System.Xml.XmlElement e = Doc.CreateElement("Operation");
-            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(com.elrolia.gate.common.OperationMode), opmode));
+            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(OperationMode), opmode));
             e.AppendChild(txt);
             elem.AppendChild(e);
 

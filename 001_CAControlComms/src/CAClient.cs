@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Net.Sockets;
-using LCSCommon;
 
 namespace CAControlComms
 {

@@ -8,8 +8,6 @@ using VELLENOCommon;
 
 namespace CAControlComms
 {
-    public delegate CAMessage CAClientConnectionMessageReceived(CAClientConnection sender, CAMessage msgIn);
-    public delegate void CAConnectedClientLost(CAClientConnection sender);
     public class CAClientConnection
     {
         public enum AppType { Deposit, SliverBullet, Other}

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using com.elrolia.gate.common;
 
 namespace CAControlComms
 {
@@ -71,7 +70,7 @@ namespace CAControlComms
 
             System.Xml.XmlElement errChild;
             errChild = Doc.CreateElement("Operation");
-            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(com.elrolia.gate.common.OperationMode), opmode));
+            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(OperationMode), opmode));
             errChild.AppendChild(txt);
             pathmsg.AppendChild(errChild);
 
@@ -100,7 +99,7 @@ namespace CAControlComms
 
             System.Xml.XmlElement errChild;
             errChild = Doc.CreateElement("Operation");
-            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(com.elrolia.gate.common.OperationMode), opmode));
+            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(OperationMode), opmode));
             errChild.AppendChild(txt);
             pathmsg.AppendChild(errChild);
 
@@ -140,7 +139,7 @@ namespace CAControlComms
 
             System.Xml.XmlElement errChild;
             errChild = Doc.CreateElement("Operation");
-            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(com.elrolia.gate.common.OperationMode), opmode));
+            XmlText txt = Doc.CreateTextNode(System.Enum.GetName(typeof(OperationMode), opmode));
             errChild.AppendChild(txt);
             pathmsg.AppendChild(errChild);
             Doc.FirstChild.AppendChild(pathmsg);

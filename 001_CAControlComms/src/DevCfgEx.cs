@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using com.elrolia.gate.common;
 
 namespace CAControlComms
 {

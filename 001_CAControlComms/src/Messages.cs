@@ -51,7 +51,17 @@ namespace CAControlComms
         GetParameter = 1,
         Response = 2,
         Broadcast = 3,
-        Perform = 4
+        Perform = 4,
+        // Names other senders put on the wire; each is a mode of its own.
+        Client = 5,
+        Synchronous = 6,
+        Deposit = 7,
+        REQUEST = 8,
+        QUERY = 9,
+        NOTIFY = 10,
+        LEARN = 11,
+        READY = 12,
+        READY_TO_PROCESS = 13
     }
 
     public enum LoggingVerbosity

@@ -2,5 +2,5 @@ namespace SelviZo {
     /// <summary>
     /// Used by the client to specify delegate methods for handling the completion of an output.
     /// </summary>
-    public delegate bool OutputComplete(OutputStatus Out);
+    public delegate bool OutputComplete(SelviZo.OutputStatus Out);
 }

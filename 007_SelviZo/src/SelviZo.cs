@@ -140,6 +140,12 @@ namespace SelviZo
 
     }
 
+    // Elevon direct out: the same one output file per batch DataSet in DBFreeOutputRoot as the XML writer.
+
+    class VELLENOElevonOut : IMSXMLOUT
+    {
+    }
+
 }
 
 

@@ -19,7 +19,7 @@ namespace VELLENOCommon
 	/// Queue wrapper where every access locks the inner queue, so producers and consumers on
 	/// different threads see each operation whole.
 	/// </summary>
-	internal class SafeQueue<T>
+	public class SafeQueue<T>
 	{
 		/// <summary>
 		/// Also serves as the lock object; it is never exposed, so no outside code can take this

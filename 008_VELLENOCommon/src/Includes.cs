@@ -406,7 +406,16 @@ namespace VELLENOCommon
         /// Log levels possible.  These are defined in the registry key and we assume the better to be more important
         /// automatically.  Right now we are only defining the Always (0) level and 1-4.  Less is more important.
         /// </summary>
-        public enum LogLevel { Always = 0, Level2, Level3, Level4, Level5 };
+        public enum LogLevel
+        {
+            Always = 0, Level2, Level3, Level4, Level5,
+            // The same five levels under the names the suite logs with, by meaning.
+            ALWAYS = Always, FATAL = Always, CRITICAL = Always, Critical = Always,
+            ERROR = Level2, Error = Level2, Err = Level2, Default = Level2, NONE = Level2,
+            WARNING = Level3, Warning = Level3, INFO = Level3, Info = Level3, Information = Level3,
+            DEBUG = Level4, Debug = Level4,
+            VERBOSE = Level5, Verbose = Level5, TRACE = Level5, Trace = Level5, STATUS = Level5, CREATION = Level5, FUNCTION = Level5, ALL = Level5
+        };
         /// <summary>
         /// Provides the input log level for deciding if we capture/send information or not.
         /// </summary>
@@ -654,7 +663,7 @@ namespace VELLENOCommon
                 Key = Registry.LocalMachine.CreateSubKey(sCurrentKey);
 
                 // Create the initial value.      
-                Key.SetValue("LogLevel", LogLevel.Always.ToString());
+                Key.SetValue("LogLevel", "Always");
                 Key.SetValue("LogFileBasePath", @"c:\Temp");
                 Key.SetValue("Console", false);
                 Key.SetValue("FileLogging", false);
@@ -700,7 +709,7 @@ namespace VELLENOCommon
             RegistryKey Key;
 
             Key = Registry.LocalMachine.CreateSubKey(sCurrentKey);
-            Key.SetValue("LogLevel", iLogLevel);
+            Key.SetValue("LogLevel", LoggingLevel);
         }
 
         public static void SetLogLevel(string NewLogLevel)
@@ -711,7 +720,7 @@ namespace VELLENOCommon
             RegistryKey Key;
 
             Key = Registry.LocalMachine.CreateSubKey(sCurrentKey);
-            Key.SetValue("LogLevel", iLogLevel);
+            Key.SetValue("LogLevel", LoggingLevel);
         }
 
         private static LogLevel LogLevelFromString(string sLogLevel)

@@ -193,7 +193,7 @@ namespace iFX_SimpleDocAPI
 			apiMsgEvent = null;
 
 			expResp = RcvrRespType.None;
-			rcvdResp = CAMessageType.NAK;
+			rcvdResp = CAMessageType.Nak;
 			devNameList = null;
 			commClient = null;
 			rcvrConnected = false;
@@ -351,11 +351,11 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
-				else if (rcvdResp != CAMessageType.DEVLIST)
+				else if (rcvdResp != CAMessageType.DevList)
 				{
 					return ApiResultCode.RcvrInvResp;
 				}
@@ -409,11 +409,11 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
-				else if (rcvdResp != CAMessageType.AVAILDEVLIST)
+				else if (rcvdResp != CAMessageType.AvailDevList)
 				{
 					return ApiResultCode.RcvrInvResp;
 				}
@@ -464,11 +464,11 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
-				else if (rcvdResp != CAMessageType.DEVCONNECTED)
+				else if (rcvdResp != CAMessageType.DevConnected)
 				{
 					return ApiResultCode.RcvrInvResp;
 				}
@@ -509,7 +509,7 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
@@ -542,11 +542,11 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
-				else if (rcvdResp != CAMessageType.DEVCFGEX)
+				else if (rcvdResp != CAMessageType.DevCfgEx)
 				{
 					return ApiResultCode.RcvrInvResp;
 				}
@@ -645,7 +645,7 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
@@ -680,7 +680,7 @@ namespace iFX_SimpleDocAPI
 				{
 					return ApiResultCode.RcvrNotResp;
 				}
-				if (rcvdResp == CAMessageType.NAK)
+				if (rcvdResp == CAMessageType.Nak)
 				{
 					return ApiResultCode.RcvrNak;
 				}
@@ -950,73 +950,73 @@ namespace iFX_SimpleDocAPI
 				switch (msg.Type)
 				{
 				    // Command / query response
-			        case CAMessageType.DEVLIST:                  // MSGID_XML_DEVLIST
+			        case CAMessageType.DevList:                  // MSGID_XML_DEVLIST
 				        MsgListAllDevices((DevList)msg);
 				        break;
 
-			        case CAMessageType.AVAILDEVLIST:             // MSGID_XML_AVAILDEVLIST
+			        case CAMessageType.AvailDevList:             // MSGID_XML_AVAILDEVLIST
 				        MsgListAvailDevices((AvailDevList)msg);
 				        break;
 
-			        case CAMessageType.DEVCONNECTED:             // MSGID_XML_DEVCONNECTED
+			        case CAMessageType.DevConnected:             // MSGID_XML_DEVCONNECTED
 				        MsgDevConnected((DevConnected)msg);
 				        break;
 
-                    case CAMessageType.DEVCFGEX:
+                    case CAMessageType.DevCfgEx:
 				        MsgDevCfgEx((DevCfgEx)msg);
 				        break;
 
 					// Async notifications
-			        case CAMessageType.COUNTINGSTARTED:          // MSGID_XML_COUNTINGSTARTED
+			        case CAMessageType.CountingStarted:          // MSGID_XML_COUNTINGSTARTED
 				        MsgCountingStarted((CountingStarted)msg);
 				        break;
 
-			        case CAMessageType.COUNTINGSTOPPED:          // MSGID_XML_COUNTINGSTOPPED
+			        case CAMessageType.CountingStopped:          // MSGID_XML_COUNTINGSTOPPED
 				        MsgCountingStopped((CountingStopped)msg);
 				        break;
 
-			        case CAMessageType.SBATCH:				// MSGID_XML_STARTBATCH
+			        case CAMessageType.StartBatch:				// MSGID_XML_STARTBATCH
 				        MsgStartBatch((StartBatch)msg);
 				        break;
 
-			        case CAMessageType.SSUB:                  // MSGID_XML_STARTSUB
+			        case CAMessageType.StartSub:                  // MSGID_XML_STARTSUB
 				        MsgStartSub((StartSub)msg);
 				        break;
 					
-			        case CAMessageType.EBATCH:             // MSGID_XML_ENDBATCH
+			        case CAMessageType.EndBatch:             // MSGID_XML_ENDBATCH
 				        MsgEndBatch((EndBatch)msg);
 				        break;
 
-			        case CAMessageType.ESUB:                 // MSGID_XML_ENDSUB
+			        case CAMessageType.EndSub:                 // MSGID_XML_ENDSUB
 				        MsgEndSubBatch((EndSub)msg);
 				        break;
 					
-			        case CAMessageType.DOC:                  // MSGID_XML_DOCUMENT
+			        case CAMessageType.Document:                  // MSGID_XML_DOCUMENT
 				        MsgDocument((Document)msg);
 				        break;
 					
-			        case CAMessageType.COUNTVALUES:             // MSGID_XML_COUNTVALUES
+			        case CAMessageType.CountValues:             // MSGID_XML_COUNTVALUES
 				        MsgCountValues((CountValues)msg);
 				        break;
 
-			        case CAMessageType.VALDOC:                  // MSGID_XML_VALDOC
+			        case CAMessageType.ValDoc:                  // MSGID_XML_VALDOC
 				        MsgValDoc((ValDoc)msg);
 				        break;
 
-			        case CAMessageType.POCKET_CANCEL:
+			        case CAMessageType.PocketCancelled:
 				        MsgPocketCancelled((PocketCancelled)msg);
 				        break;
 					
-			        case CAMessageType.DEVDISCONNECT:
+			        case CAMessageType.DevDisconnected:
 				        MsgDevDisconnected((DevDisconnected)msg);
 				        break;
 
 				     // Acknowledgment message
-			        case CAMessageType.ACK:                  // MSGID_XML_ACK
+			        case CAMessageType.Ack:                  // MSGID_XML_ACK
 				        MsgAck((Ack)msg);
 				        break;
 
-			        case CAMessageType.NAK:                  // MSGID_XML_NAK
+			        case CAMessageType.Nak:                  // MSGID_XML_NAK
 				        MsgNak((Nak)msg);
 				        break;
 
