@@ -28,7 +28,7 @@ namespace VELLENODataBase
         private BatchData CurrentBatchData;
         private String InterimFilePath;
         private List<BatchData> BatchList = new List<BatchData>();
-        private SelviZo.SelviZo Output = SelviZoArbitrator.GetDirectOut();
+        private global::SelviZo.SelviZo Output = SelviZoArbitrator.GetDirectOut();
         /// <summary>
         /// Supplies the batch, sub-batch, image and document IDs. Random.Next returns a
         /// non-negative Int32, so every ID stays in 0..Int32.MaxValue even though callers hold them
@@ -488,7 +488,7 @@ namespace VELLENODataBase
         }
       public override Int64 WriteCompleteImageRecord(Int32 height, Int32 width, MemoryStream ms, string filetype, String DeviceID, String BatchNumber, String SubBatchNumber, String FileName)
       {
-          String sFinalFilePath = "";
+          String sFinalFilePath = sDocumentStorageDirPath;
 
           try
           {
@@ -583,7 +583,7 @@ namespace VELLENODataBase
               {
 
                   case "JPEG":
-                      img.Save(sFinalFilePath + ".jpg", ImageFormat.Jpeg);
+                      using (FileStream fs = File.Create(sFinalFilePath + ".jpg")) img.Save(fs, ImageFormat.Jpeg);
                       sNewFinalFilePath = ".jpg";
                       break;
 
@@ -608,7 +608,7 @@ namespace VELLENODataBase
                       myEncoderParameters.Param[0] = new EncoderParameter(myEncoder, (long)4);
 
                       // Write the image
-                      img.Save(sFinalFilePath + ".tif", myImageCodecInfo, myEncoderParameters);
+                      using (FileStream fs = File.Create(sFinalFilePath + ".tif")) img.Save(fs, myImageCodecInfo, myEncoderParameters);
 
                       sNewFinalFilePath = ".tif";
                       break;

@@ -160,6 +160,11 @@ namespace VELLENODataBase
         /// from Connect.
         /// </summary>
         private VELLENODataBase.IMSDBWebService.VELLENODataService ipush = new VELLENODataBase.IMSDBWebService.VELLENODataService();
+
+        public VELLENOWebDB()
+        {
+            ipush.Timeout = -1;
+        }
 	
         public override bool Connected
         {
@@ -325,14 +330,27 @@ namespace VELLENODataBase
   
         public override string GetConfigurationValue(string Parameter)
         {
-            // This back end keeps no configuration, so every parameter reads as an empty string.
-            return "";
+            try
+            {
+                return ipush.GetConfigurationValue(Parameter);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         public override bool SetConfigurationValue(string Parameter, string Value)
         {
-            // Configuration can never be stored through this back end.
-            return false;
+            try
+            {
+                ipush.SetConfigurationValue(Parameter, Value);
+                return true;
+            }
+            catch (Exception err)
+            {
+                return err.InnerException == null;
+            }
         }
 
         public override int GetDeviceCount()

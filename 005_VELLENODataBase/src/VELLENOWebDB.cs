@@ -67,429 +67,489 @@ namespace IMSDBWebService
 
        [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
        public delegate void WriteCompleteImageRecordCompletedEventHandler(object sender, WriteCompleteImageRecordCompletedEventArgs e);
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class CorrectCheckMicrNumberCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal CorrectCheckMicrNumberCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class CorrectNoteDenominationCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal CorrectNoteDenominationCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class CorrectNoteSerialNumberCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal CorrectNoteSerialNumberCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class CorrectTicketNumberCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal CorrectTicketNumberCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class FindBatchCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal FindBatchCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class FindDeviceCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal FindDeviceCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class FindSubBatchCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal FindSubBatchCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertCheckCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertCheckCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertImageCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertImageCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertNoteCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertNoteCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertSDNotificationCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertSDNotificationCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertTicketCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertTicketCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class InsertUnknownCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal InsertUnknownCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class SetBatchInfoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal SetBatchInfoCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class SetDeviceInfoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal SetDeviceInfoCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class SetNoteValidCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal SetNoteValidCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class SetSerialNumberCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal SetSerialNumberCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public bool Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((bool)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class SetSubBatchInfoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal SetSubBatchInfoCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       public partial class WriteCompleteImageRecordCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+       {
+           private object[] results;
+
+           internal WriteCompleteImageRecordCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+               : base(exception, cancelled, userState)
+           {
+               this.results = results;
+           }
+
+           public long Result
+           {
+               get { this.RaiseExceptionIfNecessary(); return ((long)(this.results[0])); }
+           }
+       }
+
+       /// <summary>
+       /// Client of the web database service (SOAP 1.1, document/literal). Url and Credentials are set by
+       /// VELLENOWebDB.Connect from the registry.
+       /// </summary>
+       [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+       [System.Web.Services.WebServiceBindingAttribute(Name = "VELLENODataServiceSoap", Namespace = "http://tempuri.org/")]
+       public partial class VELLENODataService : System.Web.Services.Protocols.SoapHttpClientProtocol
+       {
+           public VELLENODataService()
+           {
+               this.Url = "http://localhost/VELLENODataService.asmx";
+           }
+
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/CorrectCheckMicrNumber", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool CorrectCheckMicrNumber(long i64CurrentSubBatch, string SerialNumber, int DocumentNumber)
+           {
+               object[] results = this.Invoke("CorrectCheckMicrNumber", new object[] { i64CurrentSubBatch, SerialNumber, DocumentNumber });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/CorrectNoteDenomination", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool CorrectNoteDenomination(long i64CurrentSubBatch, int DocumentNumber, string CurrencyCode, string Denomination)
+           {
+               object[] results = this.Invoke("CorrectNoteDenomination", new object[] { i64CurrentSubBatch, DocumentNumber, CurrencyCode, Denomination });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/CorrectNoteSerialNumber", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool CorrectNoteSerialNumber(long i64CurrentSubBatch, string SerialNumber, int DocumentNumber)
+           {
+               object[] results = this.Invoke("CorrectNoteSerialNumber", new object[] { i64CurrentSubBatch, SerialNumber, DocumentNumber });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/CorrectTicketNumber", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool CorrectTicketNumber(long i64CurrentSubBatch, string TicketNumber, int DocumentNumber)
+           {
+               object[] results = this.Invoke("CorrectTicketNumber", new object[] { i64CurrentSubBatch, TicketNumber, DocumentNumber });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/FindBatch", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long FindBatch(string DeviceID, string BatchNumber, string BatchStartTime)
+           {
+               object[] results = this.Invoke("FindBatch", new object[] { DeviceID, BatchNumber, BatchStartTime });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/FindDevice", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool FindDevice(string DeviceID)
+           {
+               object[] results = this.Invoke("FindDevice", new object[] { DeviceID });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/FindSubBatch", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long FindSubBatch(string DeviceID, string SubBatchNumber, long i64CurrentBatch)
+           {
+               object[] results = this.Invoke("FindSubBatch", new object[] { DeviceID, SubBatchNumber, i64CurrentBatch });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/GetConfigurationValue", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public string GetConfigurationValue(string Parameter)
+           {
+               object[] results = this.Invoke("GetConfigurationValue", new object[] { Parameter });
+               return ((string)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertCheck", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long InsertCheck(string MicrNumber, long checkID, long i64FrontImageID, long i64RearImageID, long i64CurrentSubBatch, int SequenceNumber, string Currency, float amount, bool modified)
+           {
+               object[] results = this.Invoke("InsertCheck", new object[] { MicrNumber, checkID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SequenceNumber, Currency, amount, modified });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertImage", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long InsertImage(int height, int width, string sFinalFilePath, string sReferencePath)
+           {
+               object[] results = this.Invoke("InsertImage", new object[] { height, width, sFinalFilePath, sReferencePath });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertNote", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long InsertNote(string Currency, long noteID, long i64FrontImageID, long i64RearImageID, long i64CurrentSubBatch, string SerialNumber, string Denomination, int SequenceNumber, int Series)
+           {
+               object[] results = this.Invoke("InsertNote", new object[] { Currency, noteID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SerialNumber, Denomination, SequenceNumber, Series });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertSDNotification", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool InsertSDNotification(long i64CurrentSubBatch, int DocumentNumber, string SDCode, bool UserAction)
+           {
+               object[] results = this.Invoke("InsertSDNotification", new object[] { i64CurrentSubBatch, DocumentNumber, SDCode, UserAction });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertTicket", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long InsertTicket(string TicketNumber, long ticketID, long i64FrontImageID, long i64RearImageID, long i64CurrentSubBatch, int SequenceNumber)
+           {
+               object[] results = this.Invoke("InsertTicket", new object[] { TicketNumber, ticketID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SequenceNumber });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/InsertUnknown", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long InsertUnknown(long unknownID, long i64FrontImageID, long i64RearImageID, long i64CurrentSubBatch, int SequenceNumber)
+           {
+               object[] results = this.Invoke("InsertUnknown", new object[] { unknownID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SequenceNumber });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetBatchInfo", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long SetBatchInfo(string DeviceID, long i64CurrentBatch, string BatchNumber, string BatchStartTime, string BatchEndTime, string BatchSubBatchCount, string[] BatchTextField)
+           {
+               object[] results = this.Invoke("SetBatchInfo", new object[] { DeviceID, i64CurrentBatch, BatchNumber, BatchStartTime, BatchEndTime, BatchSubBatchCount, BatchTextField });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetConfigurationValue", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public void SetConfigurationValue(string Parameter, string Value)
+           {
+               this.Invoke("SetConfigurationValue", new object[] { Parameter, Value });
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetDeviceInfo", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool SetDeviceInfo(bool DevicePresentInDatabase, string DeviceID, string DeviceType, long i64CurrentBatch, System.DateTime SignedOn, System.DateTime SignedOff)
+           {
+               object[] results = this.Invoke("SetDeviceInfo", new object[] { DevicePresentInDatabase, DeviceID, DeviceType, i64CurrentBatch, SignedOn, SignedOff });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetNoteValid", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool SetNoteValid(long i64CurrentSubBatch, int DocumentNumber, string SerialNumber)
+           {
+               object[] results = this.Invoke("SetNoteValid", new object[] { i64CurrentSubBatch, DocumentNumber, SerialNumber });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetSerialNumber", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public bool SetSerialNumber(long i64CurrentSubBatch, int DocumentNumber, string SerialNumber)
+           {
+               object[] results = this.Invoke("SetSerialNumber", new object[] { i64CurrentSubBatch, DocumentNumber, SerialNumber });
+               return ((bool)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/SetSubBatchInfo", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long SetSubBatchInfo(string DeviceID, long i64CurrentBatch, long i64CurrentSubBatch, string BatchNumber, string SubBatchStartTime, string SubBatchEndTime, string SubBatchDocumentCount, string[] SubBatchTextField)
+           {
+               object[] results = this.Invoke("SetSubBatchInfo", new object[] { DeviceID, i64CurrentBatch, i64CurrentSubBatch, BatchNumber, SubBatchStartTime, SubBatchEndTime, SubBatchDocumentCount, SubBatchTextField });
+               return ((long)(results[0]));
+           }
+
+           [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/WriteCompleteImageRecord", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+           public long WriteCompleteImageRecord(int height, int width, byte[] image, string filetype, string DeviceID, string BatchNumber, string SubBatchNumber, string FileName)
+           {
+               object[] results = this.Invoke("WriteCompleteImageRecord", new object[] { height, width, image, filetype, DeviceID, BatchNumber, SubBatchNumber, FileName });
+               return ((long)(results[0]));
+           }
+       }
    }
-
-    public class VELLENOWebDB : VELLENODataBase.VELLENODatabase
-    {
-
-
-
-        IMSDBWebService.IMSDBWebService webService;
-        public VELLENOWebDB()
-        {
-            // Create a web service object
-            webService = new IMSDBWebService.IMSDBWebService();
-
-            webService.Timeout = -1;
-        }
-
-        #region Connect to the database
-        public override Boolean Connect(String ConnectionString)
-        {
-            // Read the path for saved document files from the registry
-            RetrieveDocumentStorageDirPath();
-
-            return true;
-
-        }
-        #endregion Connect to the database
-        #region Check the device
-        public override Boolean FindDevice(String DeviceID)
-        {
-            return true;
-        }
-        #endregion
-
-        #region Record Device Information
-
-
-
-
-        public override Boolean SetDeviceInfo(Boolean DevicePresentInDatabase, String DeviceID, String DeviceType, Int64 i64CurrentBatch, DateTime SignedOn, DateTime SignedOff)
-        {
-            return true;
-        }
-        #endregion Record Device Information
-
-        #region Record Batch Information
-
-        public override Int64 FindBatch(String DeviceID, String BatchNumber, String BatchStartTime)
-        {
-            try
-            {
-                
-                return webService.FindBatch(DeviceID, BatchNumber, BatchStartTime);
-            }
-
-            catch (Exception)
-            {
-                return 0;
-            }
-        }
-
-        public override Int64 SetBatchInfo(String DeviceID, Int64 i64CurrentBatch, String BatchNumber, String BatchStartTime, String BatchEndTime, String BatchSubBatchCount, String[] BatchTextField)
-        {
-
-            try
-            {
-                webService.SetBatchInfo(DeviceID, i64CurrentBatch, BatchNumber, BatchStartTime, BatchEndTime, BatchSubBatchCount, BatchTextField);
-
-            }
-
-            catch (Exception)
-            {
-
-                return 0;
-            }
-
-            return 0;
-        }
-        #endregion Record Batch Information
-
-        #region Record Sub Batch Information
-
-        public override Int64 FindSubBatch(String DeviceID, String SubBatchNumber, Int64 i64CurrentBatch)
-        {
-            try
-            {
-                return webService.FindSubBatch(DeviceID, SubBatchNumber, i64CurrentBatch);
-            }
-
-            catch (Exception)
-            {
-                return 0;
-
-            }
-        }
-
-        public override Int64 SetSubBatchInfo(String DeviceID, Int64 i64CurrentBatch, Int64 i64CurrentSubBatch, String SubBatchNumber, String SubBatchStartTime, String SubBatchEndTime, String SubBatchDocumentCount, String[] SubBatchTextField)
-        {
-
-            try
-            {
-                webService.SetSubBatchInfo(DeviceID, i64CurrentBatch, i64CurrentSubBatch, SubBatchNumber, SubBatchStartTime, SubBatchEndTime, SubBatchDocumentCount, SubBatchTextField);
-            }
-            catch (Exception)
-            {
-                return 0;
-            }
-            return 0;
-        }
-        #endregion Record Sub Batch Information
-
-        #region Record Document Information
-
-        #region Learn New Images
-        public override Int64 InsertImage(Int32 height, Int32 width, String sFinalFilePath, String sReferencePath)
-        {
-            try
-            {
-                return webService.InsertImage(height, width, sFinalFilePath, sReferencePath);
-            }
-            catch
-            {
-            }
-            return 0;
-
-        }
-
-        public override Int64 InsertNote(String Currency, Int64 NoteID, Int64 i64FrontImageID, Int64 i64RearImageID, Int64 i64CurrentSubBatch, String SerialNumber, String Denomination, Int32 SequenceNumber, Int32 Series)
-        {
-
-            try
-            {
-                return webService.InsertNote(Currency, NoteID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SerialNumber, Denomination, SequenceNumber, Series);
-            }
-            catch (SoapException e)
-            {
-                string costr = e.Code.ToString();
-            }
-            catch (Exception)
-            {
-                return -1;
-            }
-            return 0;
-
-        }
-
-
-        public override Int64 InsertCheck(String MicrNumber, Int64 CheckID, Int64 i64FrontImageID, Int64 i64RearImageID, Int64 i64CurrentSubBatch, Int32 SequenceNumber, String Currency, float amount, Boolean modified)
-        {
-            try
-            {
-                return webService.InsertCheck(MicrNumber, CheckID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SequenceNumber, Currency, amount,modified);
-            }
-            catch (SoapException e)
-            {
-                string costr = e.Code.ToString();
-            }
-            catch (Exception)
-            {
-                return -1;
-            }
-            return 0;
-
-        }
-
-
-        public override Int64 InsertTicket(String TicketNumber, Int64 TicketID, Int64 i64FrontImageID, Int64 i64RearImageID, Int64 i64CurrentSubBatch, Int32 SequenceNumber)
-        {
-            try
-            {
-                webService.InsertTicket(TicketNumber, TicketID, i64FrontImageID, i64RearImageID, i64CurrentSubBatch, SequenceNumber);
-            }
-            catch (SoapException e)
-            {
-                string costr = e.Code.ToString();
-            }
-            catch (Exception)
-            {
-                return -1;
-            }
-            return 0;
-
-        }
-
-
-        public override Int64 InsertUnknown(Int64 UnknownID, Int64 i64FrontImageID, Int64 i64RearImageID, Int64 i64CurrentSubBatch, Int32 SequenceNumber)
-        {
-            return 0;
-        }
-        #endregion Learn New Images
-
-        #region Update Document Problems, Validation status, Serial Number, Sent for Processing
-        public override Boolean SetNoteValid(Int64 i64CurrentSubBatch, Int32 DocumentNumber, String SerialNumber)
-        {
-            try
-            {
-                webService.SetNoteValid(i64CurrentSubBatch, DocumentNumber, SerialNumber);
-            }
-            catch (SoapException)
-            {
-                return false;
-            }
-
-            return true;
-        }
-
-        public override Boolean SetSerialNumber(Int64 i64CurrentSubBatch, Int32 DocumentNumber, String SerialNumber)
-        {
-            return true;
-        }
-
-
-        #endregion Update Document Validation status, Serial Number
-        #region Update Document Problems
-
-        public override Boolean CorrectNoteSerialNumber(Int64 i64CurrentSubBatch, String SerialNumber, Int32 DocumentNumber)
-        {
-            try
-            {
-                webService.CorrectNoteSerialNumber(i64CurrentSubBatch, SerialNumber, DocumentNumber);
-            }
-            catch (SoapException)
-            {
-            }
-            return true;
-        }
-
-        public override Boolean CorrectCheckMicrNumber(Int64 i64CurrentSubBatch, String SerialNumber, Int32 DocumentNumber)
-        {
-            try
-            {
-                webService.CorrectCheckMicrNumber(i64CurrentSubBatch, SerialNumber, DocumentNumber);
-            }
-            catch (SoapException)
-            {
-               
-            }
-
-            return true;
-        }
-
-        public override Boolean CorrectTicketNumber(Int64 i64CurrentSubBatch, String TicketNumber, Int32 DocumentNumber)
-        {
-            try
-            {
-                webService.CorrectTicketNumber(i64CurrentSubBatch, TicketNumber, DocumentNumber);
-            }
-            catch (SoapException)
-            {
-            }
-
-            return true;
-        }
-
-        public override Boolean CorrectDenomination(Int64 i64CurrentSubBatch, Int32 DocumentNumber, String CurrencyCode, String Denomination)
-        {
-            try
-            {
-                webService.CorrectNoteDenomination(i64CurrentSubBatch, DocumentNumber, CurrencyCode, Denomination);
-            }
-            catch (SoapException)
-            {
-            }
-
-            return true;
-        }
-
-
-
-        #endregion Update document problems
-
-        #region Record Serial Dispensing Information
-        public override Boolean InsertSDNotification(Int64 i64CurrentSubBatch, Int32 DocumentNumber, String SDCode, Boolean UserAction)
-        {
-            return true;
-        }
-
-        #endregion Record Serial Dispensing Information
-
-        #endregion Record Document Information
-
-        #region Database Configuration Routines
-        public override String GetConfigurationValue(String Parameter)
-        {
-            try
-            {
-                return webService.GetConfigurationValue(Parameter);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-
-        }
-
-        public override Boolean SetConfigurationValue(String Parameter, String Value)
-        {
-            try
-            {
-
-                webService.SetConfigurationValue(Parameter, Value);
-                return true;
-            }
-            catch (Exception err)
-            {
-                if (err.InnerException != null)
-                {
-                    return false;
-                }
-                else
-                {
-                    return true;
-                }
-            }
-        }
-        #endregion Database Configuration Routines
-
-        public override Int32 GetDeviceCount()
-        {
-            return 1;
-
-        }
-
-
-      public override String GetImageFileFormat(String sDpcType)
-        {
-            return VELLENODataBase.VELLENOImageFileFormats.GetImageFileFormat(sDpcType);
-        }
-
-      public override Int64 WriteCompleteImageRecord(Int32 height, Int32 width, MemoryStream ms, String filetype, String DeviceID, String BatchNumber, String SubBatchNumber, String FileName)
-      {
-          String sFinalFilePath = "";
-
-          try
-          {
-              // Calculate reference path
-              String sDocumentReferencePath = this.sDocumentReferencePath + DeviceID + "/" + BatchNumber + "/" + SubBatchNumber + "/";
-
-              // Calculate file name
-              if (!sFinalFilePath.EndsWith("\\"))
-              {
-                  sFinalFilePath += "\\";
-              }
-              sFinalFilePath += DeviceID + "\\" + BatchNumber + "\\" + SubBatchNumber + "\\";
-
-              if (!System.IO.Directory.Exists(sFinalFilePath))
-              {
-                  // The directory does not exist, create it
-                  System.IO.Directory.CreateDirectory(sFinalFilePath);
-              }
-
-              // Write the image to our document storage drive
-              string ext = WriteImageFile(ms, Path.Combine(sFinalFilePath, FileName), filetype);
-              sFinalFilePath = Path.Combine(sFinalFilePath, FileName + ext);
-              sDocumentReferencePath = sDocumentReferencePath + FileName + ext;
-
-              // Check if the image file has been successfully written or moved
-              if (ext == null)
-              {
-                  return 0;
-              }
-
-              // Learn the new image in the database
-              return InsertImage(height, width, sFinalFilePath, sDocumentReferencePath);
-          }
-          catch (Exception)
-          {
-              return 0;
-          }
-
-      }
-
-      private string WriteImageFile(MemoryStream ms, String sFinalFilePath, String filetype)
-      {
-          string sNewFinalFilePath = null;
-          try
-          {
-              // Write the image to the disk
-              Image img = Image.FromStream(ms);
-
-
-              switch (GetImageFileFormat(filetype))
-              {
-
-                  case VELLENODataBase.VELLENOImageFileFormats.JPEGType:
-                      img.Save(sFinalFilePath + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
-                      sNewFinalFilePath = ".jpg";
-                      break;
-
-                  case VELLENODataBase.VELLENOImageFileFormats.G4TIFFType:
-                      System.Drawing.Imaging.ImageCodecInfo myImageCodecInfo;
-                      System.Drawing.Imaging.Encoder myEncoder;
-                      System.Drawing.Imaging.EncoderParameters myEncoderParameters;
-
-                      // Set the encoder to TIFF
-                      myImageCodecInfo = GetCodec("image/tiff");
-                      // Create an Encoder object based on the GUID 
-                      // for the Compression parameter category.
-                      myEncoder = System.Drawing.Imaging.Encoder.Compression;
-
-                      // Create an EncoderParameters object.
-                      // An EncoderParameters object contains an array of 
-                      // EncoderParameter objects. 
-                      myEncoderParameters = new System.Drawing.Imaging.EncoderParameters();
-
-                      // Save the bitmap as a TIFF file 
-                      // with Group4 compression.
-                      myEncoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(myEncoder, (long)4);
-
-                      // Write the image
-                      img.Save(sFinalFilePath + ".tif", myImageCodecInfo, myEncoderParameters);
-
-                      sNewFinalFilePath = ".tif";
-                      break;
-              }
-          }
-          catch (Exception)
-          {
-              return null;
-          }
-          
-          return sNewFinalFilePath;
-
-      }
-
-    }
 }
