@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using VELLENOCommon;
 using VELLENODeviceAdapter;
-using LCSCommon;
 
 using CAControlComms;
 using Microsoft.Win32;

@@ -689,7 +689,7 @@ namespace DataReceiver
                     client.AssociatedDevice = dI.DeviceName();
 
                     FlexLog.WriteLine(client + " has reseserved device " + dI.DeviceName(), FlexLog.LogLevel.DEBUG, "Data Receiver");
-                    return new DevConnected(OperationMode.RESPONSE, msg.Device);
+                    return new DevConnected(OperationMode.Response, msg.Device);
                 }
                 else if (dI.ApplicationListener == client) {
                     return new Nak(-1, "ERROR - ALREADY CONNECTED TO " + dI.DeviceName());
@@ -729,7 +729,7 @@ namespace DataReceiver
             {
                 l.Add(di.DeviceName());                
             }
-            return new DevList(OperationMode.RESPONSE, l);
+            return new DevList(OperationMode.Response, l);
         }
 
         CAMessage processListAvailDevices(ListAvailDev msg, CAClientConnection client)
@@ -741,7 +741,7 @@ namespace DataReceiver
                     l.Add(di.DeviceName());
                 }
             }
-            return new AvailDevList(OperationMode.RESPONSE, l);
+            return new AvailDevList(OperationMode.Response, l);
         }
 
         CAMessage processStartCounting(StartCounting msg, CAClientConnection client)
@@ -937,7 +937,7 @@ namespace DataReceiver
 
         CAMessage processClientInit(ClientInit msg, CAClientConnection client)
         {
-            return new ReceiverInit(OperationMode.RESPONSE, "1.0");
+            return new ReceiverInit(OperationMode.Response, "1.0");
         }
 
         CAMessage processPauseProcessing(PauseProcessing msg, CAClientConnection client)
@@ -1014,53 +1014,53 @@ namespace DataReceiver
         {
             switch (msg.Type)
             {
-                case CAMessageType.IFACE_CMD:
+                case CAMessageType.CAiFXCommandMessage:
                     processiFXCommandMessage((CAiFXCommandMessage)msg);
                     break;
-                case CAMessageType.READY_TO_FEED:
+                case CAMessageType.ReadyToFeed:
                     return processReadyToFeed((ReadyToFeed)msg, client);
-                case CAMessageType.PAUSE_PROCESSING:
+                case CAMessageType.PauseProcessing:
                     return processPauseProcessing((PauseProcessing)msg, client);
-                case CAMessageType.RESUME_PROCESSING:
+                case CAMessageType.ResumeProcessing:
                     return processResumeProcessing((ResumeProcessing)msg, client);
-                case CAMessageType.CONNECT_DEV:
+                case CAMessageType.ConnectDev:
                     return processConnectDev((ConnectDev)msg, client);
-                case CAMessageType.DISCONNECT_DEV:
+                case CAMessageType.DisconnectDev:
                     return processDisconnectDev((DisconnectDev)msg, client);
-                case CAMessageType.LIST_DEV:
+                case CAMessageType.ListAllDev:
                     return processListAllDevices((ListAllDev)msg, client);
-                case CAMessageType.LIST_AVAIL_DEV:
+                case CAMessageType.ListAvailDev:
                     return processListAvailDevices((ListAvailDev)msg, client);
-                case CAMessageType.START_COUNTING:
+                case CAMessageType.StartCounting:
                     return processStartCounting((StartCounting)msg, client);
 
 
-                case CAMessageType.STOP_COUNTING:
+                case CAMessageType.StopCounting:
                     return processStopCounting((StopCounting)msg, client);
-                case CAMessageType.GET_MACHINE_STATUS:
+                case CAMessageType.GetMachineStatus:
                     return processGetMachineStatus((GetMachineStatus)msg, client);
 
-                case CAMessageType.SET_DEVICE_CFG:
+                case CAMessageType.SetDevCfg:
                     return processSetDevCfg((SetDevCfg)msg, client);
-                case CAMessageType.GET_DEVICE_CFG:
+                case CAMessageType.GetDevCfg:
                     return processGetDevCfg((GetDevCfg)msg, client);
-                case CAMessageType.GET_CNTS:
+                case CAMessageType.GetCounts:
                     return processGetCounts((GetCounts)msg, client);
-                case CAMessageType.CLIENT_INIT:
+                case CAMessageType.ClientInit:
                     return processClientInit((ClientInit)msg, client);
-                case CAMessageType.SET_DEVICE_CFG_EX2:
+                case CAMessageType.SetDevCfgEx:
                     return processSetDevCfgEx((SetDevCfgEx)msg, client);
-                case CAMessageType.GET_DEVICE_CFG_EX2:
+                case CAMessageType.GetDevCfgEx:
                     return processGetDevCfgEx((GetDevCfgEx)msg, client);
 
 
-                case CAMessageType.SET_DOUBLE_DETECT:
+                case CAMessageType.SetDoubleDetect:
                     return processSetDoubleDetection((SetDoubleDetect)msg, client);
-                case CAMessageType.START_COUNTING_N:
+                case CAMessageType.StartCountingN:
                     return processStartCountingN((StartCountingN)msg, client);
 
 
-                case CAMessageType.RCVR_STATUS:
+                case CAMessageType.CAReceiverStatusMessage:
                     if(((CAReceiverStatusMessage)msg).Operation == OperationMode.REQUEST){
                         if (((CAReceiverStatusMessage)msg).ServiceStatus.Equals("Pause"))
                         {
@@ -1069,7 +1069,7 @@ namespace DataReceiver
                                 return null;
                             }
                             pflag = true;
-                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.BROADCAST, "Service Paused");
+                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
                             host.Broadcast(fml);
                         }
 
@@ -1080,14 +1080,13 @@ namespace DataReceiver
                                 return null;
                             }                            
                             pflag = false;
-                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.BROADCAST, "Service Resumed");
+                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Resumed");
                             host.Broadcast(fml);
                         }
                     }
                     else {
                         if (pflag) {
-                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.RESPONSE, "Service Paused");
-                            return fml;
+                            return new CAReceiverStatusMessage(OperationMode.Response, "Service Paused");
                         }
 
 
@@ -1100,16 +1099,16 @@ namespace DataReceiver
                                 inSubBatch++;
                         }
                         Licensing licensing = new Licensing();
-                        CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.RESPONSE, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
+                        CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Response, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
                         return fml;
 
                     }
                     break;
 
-                case CAMessageType.LOG_CONFIG:
+                case CAMessageType.CALogConfigMessage:
                     if (((CALogConfigMessage)msg).Operation == OperationMode.REQUEST) {
                         CALogOut.SetLoggingFromMessage((CALogConfigMessage)msg);
-                        host.Broadcast(new CALogConfigMessage(OperationMode.BROADCAST, ((CALogConfigMessage)msg).ConsoleLogging, ((CALogConfigMessage)msg).FileLogging, ((CALogConfigMessage)msg).FileLoggingPath));
+                        host.Broadcast(new CALogConfigMessage(OperationMode.Broadcast, ((CALogConfigMessage)msg).ConsoleLogging, ((CALogConfigMessage)msg).FileLogging, ((CALogConfigMessage)msg).FileLoggingPath));
                     }
                     else {
                         CALogConfigMessage fml = (CALogConfigMessage)CALogOut.BuildLoggingMessage();
@@ -1117,7 +1116,7 @@ namespace DataReceiver
                     }
                     break;
 
-                case CAMessageType.PATHS:
+                case CAMessageType.CAPathsMessage:
 
                     /* can be a broadcast, or a response.  */
                     if (((CAPathsMessage)msg).Operation == OperationMode.REQUEST)
@@ -1137,7 +1136,7 @@ namespace DataReceiver
                         if (!((CAPathsMessage)msg).Path.Equals(""))
                         {
                             paths.SetValue("StoragePath0", ((CAPathsMessage)msg).Path);
-                            host.Broadcast(new CAPathsMessage(OperationMode.BROADCAST, ((CAPathsMessage)msg).Path));
+                            host.Broadcast(new CAPathsMessage(OperationMode.Broadcast, ((CAPathsMessage)msg).Path));
                         }
                         else
                         {
@@ -1147,7 +1146,7 @@ namespace DataReceiver
                                 paths.SetValue("StoragePath" + count1, path);
                                 count1++;
                             }
-                            host.Broadcast(new CAPathsMessage(OperationMode.BROADCAST, ((CAPathsMessage)msg).Paths));
+                            host.Broadcast(new CAPathsMessage(OperationMode.Broadcast, ((CAPathsMessage)msg).Paths));
                         }
                     }
 
@@ -1168,30 +1167,30 @@ namespace DataReceiver
                             }
                             if (sPaths.Count == 1)
                             {
-                                return new CAPathsMessage(OperationMode.RESPONSE, sPaths[0]);
+                                return new CAPathsMessage(OperationMode.Response, sPaths[0]);
                             }
                             else
                             {
-                                return new CAPathsMessage(OperationMode.RESPONSE, sPaths.ToArray());
+                                return new CAPathsMessage(OperationMode.Response, sPaths.ToArray());
                             }
                         }
-                        return new CAPathsMessage(OperationMode.RESPONSE);
+                        return new CAPathsMessage(OperationMode.Response);
                     }
                     break;
 
-                case CAMessageType.LICENSE:
+                case CAMessageType.CALicenseMessage:
                     if (((CALicenseMessage)msg).Operation == OperationMode.REQUEST){
                         FlexLog.WriteLine("Attempting to the license the server now!!!!", FlexLog.LogLevel.ERROR, "Data Receiver");
                         Licensing updatedLicense = new Licensing(((CALicenseMessage)msg).LicenseKey);
-                        host.Broadcast(new CALicenseMessage(OperationMode.RESPONSE, updatedLicense.ConnectionLimit, updatedLicense.DemoMode, updatedLicense.DemoDurationRemaining));
+                        host.Broadcast(new CALicenseMessage(OperationMode.Response, updatedLicense.ConnectionLimit, updatedLicense.DemoMode, updatedLicense.DemoDurationRemaining));
                         FlexLog.WriteLine("Server now licensed", FlexLog.LogLevel.ERROR, "Data Receiver");
                     } else {
                         Licensing l = new Licensing();
-                        return new CALicenseMessage(OperationMode.RESPONSE, l.ConnectionLimit, l.DemoMode, l.DemoDurationRemaining);
+                        return new CALicenseMessage(OperationMode.Response, l.ConnectionLimit, l.DemoMode, l.DemoDurationRemaining);
                     }
                     break;
 
-                case CAMessageType.RCVR_ENHANCED_STATUS:
+                case CAMessageType.CAReceiverEnhancedStatusMessage:
                     if (((CAReceiverEnhancedStatusMessage)msg).Operation == OperationMode.QUERY)
                     {
                         StringBuilder ret = new StringBuilder();
@@ -1210,7 +1209,7 @@ namespace DataReceiver
                             ret.Append("Files backlogged " + di.FilesBacklogged + "\r");
                             ret.Append("\r\r");
                         }
-                        return new CAReceiverEnhancedStatusMessage(OperationMode.RESPONSE, ret.ToString());
+                        return new CAReceiverEnhancedStatusMessage(OperationMode.Response, ret.ToString());
                     }
                     break;
                     default: break;
@@ -1223,7 +1222,7 @@ namespace DataReceiver
         {
             if (pflag)
             {
-                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.BROADCAST, "Service Paused");
+                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
                 host.Broadcast(fml);
             }
             else
@@ -1238,7 +1237,7 @@ namespace DataReceiver
                         inSubBatch++;
                 }
                 Licensing licensing = new Licensing(true);
-                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.BROADCAST, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
+                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
                 host.Broadcast(fml);
             }
         }
