@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using VELLENOCommon;
@@ -63,6 +64,8 @@ namespace CAControlComms
 
         private void Read()
         {
+            // Read while connected: a socket that is shut down no longer reports its peer.
+            EndPoint remote = MySocket.RemoteEndPoint;
             while (KeepSwimming && MySocket.Connected)
             {
                 try
@@ -117,7 +120,7 @@ namespace CAControlComms
                     FlexLog.WriteLine("Communication Exception: " + ex.Message, FlexLog.LogLevel.Critical, "CAClientConnection");
                 }
             }
-            FlexLog.WriteComms("Socket Dropped Connection: " + MySocket.RemoteEndPoint.ToString());
+            FlexLog.WriteComms("Socket Dropped Connection: " + remote.ToString());
         }
 
         private void HandleMessage(CAMessage MSG)
