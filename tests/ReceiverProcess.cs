@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using CAControlComms;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -13,12 +15,34 @@ namespace Tests
     sealed class ReceiverProcess : IDisposable
     {
         public readonly string Registry = DatabaseTests.NewFolder();
-        public readonly string Folder = Path.GetDirectoryName(typeof(ReceiverProcess).Assembly.Location);
+        public readonly string Storage = DatabaseTests.NewFolder();
+        public static readonly string Folder = Path.GetDirectoryName(typeof(ReceiverProcess).Assembly.Location);
         readonly Process process;
 
-        public ReceiverProcess()
+        /// <summary>
+        /// Settings are "subkey of SOFTWARE\LanviTo\VELLENO\Receiver|name|value", set as the README does before the start.
+        /// </summary>
+        public ReceiverProcess(params string[] settings)
         {
-            var start = new ProcessStartInfo("mono", "DataReceiver.exe")
+            var script = new StringBuilder("var r = Microsoft.Win32.Registry.LocalMachine;");
+            script.Append(Set("StoragePaths|StoragePath0|" + Storage));
+            foreach (string setting in settings) script.Append(Set(setting));
+            Start("csharp", "-e \"" + script.Replace("\"", "\\\"") + "\"", null).WaitForExit();
+            process = Start("mono", "DataReceiver.exe", null);
+            for (int i = 0; i < 100 && !Listening(7272); i++) Thread.Sleep(100);
+            Thread.Sleep(300);
+        }
+
+        static string Set(string setting)
+        {
+            string[] p = setting.Split('|');
+            return "r.CreateSubKey(@\"SOFTWARE\\LanviTo\\VELLENO\\Receiver\\" + p[0] + "\").SetValue(\"" + p[1] + "\", \"" + p[2] + "\");";
+        }
+
+        /// <summary>A program of the suite under Mono, with this receiver's registry; output lines go to the sink.</summary>
+        public Process Start(string file, string arguments, Action<string> output)
+        {
+            var start = new ProcessStartInfo(file, arguments)
             {
                 WorkingDirectory = Folder,
                 UseShellExecute = false,
@@ -26,11 +50,10 @@ namespace Tests
             };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
-            for (int i = 0; i < 100 && !Listening(7272); i++) Thread.Sleep(100);
-            Thread.Sleep(300);
+            Process p = Process.Start(start);
+            p.OutputDataReceived += (s, e) => { if (e.Data != null && output != null) output(e.Data); };
+            p.BeginOutputReadLine();
+            return p;
         }
 
         static bool Listening(int port)
@@ -44,6 +67,41 @@ namespace Tests
             if (!process.HasExited) process.Kill();
             process.WaitForExit();
         }
+    }
+
+    /// <summary>
+    /// An application on the receiver's XML API (5156): every message it gets is kept.
+    /// </summary>
+    sealed class AppClient : IDisposable
+    {
+        readonly CAClient client = new CAClient("127.0.0.1", 5156);
+        readonly BlockingCollection<CAMessage> received = new BlockingCollection<CAMessage>();
+
+        public AppClient()
+        {
+            client.MessageReceived += m => { received.Add(m); return null; };
+            for (int i = 0; i < 100 && !client.Connected; i++) Thread.Sleep(100);
+        }
+
+        public void Send(CAMessage message) { client.Send(message); }
+
+        /// <summary>The next message of that type; the ones before it are passed over.</summary>
+        public T Next<T>(int milliseconds = 15000) where T : CAMessage
+        {
+            CAMessage m;
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (received.TryTake(out m, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+                if (m is T) return (T)m;
+            return null;
+        }
+
+        public T Request<T>(CAMessage message) where T : CAMessage
+        {
+            Send(message);
+            return Next<T>();
+        }
+
+        public void Dispose() { client.ShutDown(); }
     }
 
     /// <summary>A device control socket, or the receiver control channel: frames are [int32 LE length][ASCII].</summary>
@@ -82,6 +140,17 @@ namespace Tests
             }
             return buffer;
         }
+
+        /// <summary>A device data socket: the receiver pings it and it answers with a header of its own.</summary>
+        public static FramedSocket Data(string fromAddress)
+        {
+            var data = new FramedSocket(fromAddress);
+            byte[] ping = data.ReadExactly(16);
+            data.Client.GetStream().Write(ping, 0, ping.Length);
+            return data;
+        }
+
+        public void Write(byte[] bytes) { Client.GetStream().Write(bytes, 0, bytes.Length); }
 
         public void Dispose() { Client.Close(); }
     }

@@ -635,10 +635,16 @@ namespace VELLENODeviceAdapter
                                     DataSet ds = new DataSet();
                                     ds.ReadXml(batchArray[0]);
                                     this.ParseBatchXml(ds);
+                                    // only a batch that has not ended resumes
+                                    if (ActiveBatch.BatchEndTime != null)
+                                        ActiveBatch.End();
+                                    else
+                                    {
                                     ActiveBatch.sBatchDirPath = actualBatchDir + "\\";
                                     ActiveBatch.sBatchInformationFilePath = batchArray[0];
                                     FlexLog.WriteLine(DeviceID + " :  Batch ReStarted : " + actualBatchDir,
                                      FlexLog.LogLevel.INFO, DeviceID);
+                                    }
                                 }
                             }
                         }
