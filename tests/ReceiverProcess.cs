@@ -17,6 +17,7 @@ namespace Tests
         public readonly string Registry = DatabaseTests.NewFolder();
         public readonly string Storage = DatabaseTests.NewFolder();
         public static readonly string Folder = Path.GetDirectoryName(typeof(ReceiverProcess).Assembly.Location);
+        public readonly BlockingCollection<string> Output = new BlockingCollection<string>();
         readonly Process process;
 
         /// <summary>
@@ -28,7 +29,7 @@ namespace Tests
             script.Append(Set("StoragePaths|StoragePath0|" + Storage));
             foreach (string setting in settings) script.Append(Set(setting));
             Start("csharp", "-e \"" + script.Replace("\"", "\\\"") + "\"", null).WaitForExit();
-            process = Start("mono", "DataReceiver.exe", null);
+            process = Start("mono", "DataReceiver.exe", Output.Add);
             for (int i = 0; i < 100 && !Listening(7272); i++) Thread.Sleep(100);
             Thread.Sleep(300);
         }

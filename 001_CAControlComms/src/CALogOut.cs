@@ -132,6 +132,20 @@ namespace CAControlComms
         #region EnableFile - enables logging to a file
         public static void EnableFile(string sBasePath)
         {
+            bFile = true;
+            // The file opens once a path is known: SetLoggingFromMessage enables file logging
+            // before it saves the message's path, then opens the file again there.
+            if (SaveBasePath(sBasePath))
+            {
+                Directory.CreateDirectory(sBaseLogPath);
+                sCurrentLogFile = CreateFileName();
+                swFile = new StreamWriter(sBaseLogPath + "\\" + sCurrentLogFile, true);
+                tFileSaver = new Thread(FileRollingThread);
+                tFileSaver.IsBackground = true;
+                tFileSaver.Start();
+            }
+            RegistryKey myKey = Registry.LocalMachine.CreateSubKey(sCurrentKey);
+            myKey.SetValue("FileLogging", bFile);
         }
         #endregion
         #region SaveBasePath - saves the new path

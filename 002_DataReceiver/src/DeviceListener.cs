@@ -556,7 +556,7 @@ namespace DataReceiver
                     case "Pause Activity":
                         try
                         {
-                            pflag = false;
+                            pflag = true;
                             return "ACK";
                         }
                         catch
@@ -566,7 +566,7 @@ namespace DataReceiver
                     case "Resume Activity":
                         try
                         {
-                            pflag = true;
+                            pflag = false;
                             return "ACK";
                         }
                         catch

@@ -108,6 +108,8 @@ namespace DataReceiver
 	        }
             finally
             {
+                // reports the key now in force, whether the supplied one was installed or not
+                ReadOnly();
                 MuTexLock.ReleaseMutex();
             }
             
