@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using CAControlComms;
 using System.Diagnostics;
 using System.IO;
@@ -25,23 +27,33 @@ namespace Tests
         /// </summary>
         public ReceiverProcess(params string[] settings)
         {
-            var script = new StringBuilder("var r = Microsoft.Win32.Registry.LocalMachine;");
-            script.Append(Set("StoragePaths|StoragePath0|" + Storage));
-            foreach (string setting in settings) script.Append(Set(setting));
-            Start("csharp", "-e \"" + script.Replace("\"", "\\\"") + "\"", null).WaitForExit();
+            Seed(Registry, new[] { @"Receiver\StoragePaths|StoragePath0|" + Storage }.Concat(settings.Select(s => @"Receiver\" + s)));
             process = Start("mono", "DataReceiver.exe", Output.Add);
             for (int i = 0; i < 100 && !Listening(7272); i++) Thread.Sleep(100);
             Thread.Sleep(300);
         }
 
-        static string Set(string setting)
+        /// <summary>
+        /// Sets "subkey of SOFTWARE\LanviTo\VELLENO|name|value" values in a registry folder, as the README does with csharp.
+        /// </summary>
+        public static void Seed(string registry, IEnumerable<string> settings)
         {
-            string[] p = setting.Split('|');
-            return "r.CreateSubKey(@\"SOFTWARE\\LanviTo\\VELLENO\\Receiver\\" + p[0] + "\").SetValue(\"" + p[1] + "\", \"" + p[2] + "\");";
+            var script = new StringBuilder("var r = Microsoft.Win32.Registry.LocalMachine;");
+            foreach (string setting in settings)
+            {
+                string[] p = setting.Split('|');
+                script.Append("r.CreateSubKey(@\"SOFTWARE\\LanviTo\\VELLENO\\" + p[0] + "\").SetValue(\"" + p[1] + "\", \"" + p[2] + "\");");
+            }
+            Start("csharp", "-e \"" + script.Replace("\"", "\\\"") + "\"", registry, null).WaitForExit();
         }
 
         /// <summary>A program of the suite under Mono, with this receiver's registry; output lines go to the sink.</summary>
         public Process Start(string file, string arguments, Action<string> output)
+        {
+            return Start(file, arguments, Registry, output);
+        }
+
+        public static Process Start(string file, string arguments, string registry, Action<string> output)
         {
             var start = new ProcessStartInfo(file, arguments)
             {
@@ -49,7 +61,7 @@ namespace Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             Process p = Process.Start(start);
             p.OutputDataReceived += (s, e) => { if (e.Data != null && output != null) output(e.Data); };

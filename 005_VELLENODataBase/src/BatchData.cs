@@ -306,9 +306,7 @@ namespace VELLENODataBase
 
         public bool SetValid( long i64CurrentSubBatch, int DocumentNumber, string SerialNumber)
         {
-            // Only the first table that exists is updated: once a Notes table exists, checks and
-            // tickets are never marked valid here, even if the subbatch and sequence match none of
-            // the notes.
+            // The document is looked for in the notes, then the checks, then the tickets.
             DataTable Notes = Data.Tables["Notes"];
             if (Notes != null)
             {
@@ -319,8 +317,8 @@ namespace VELLENODataBase
                 {
                     row["valid"] = 1;
                 }
-                // Returns true whenever the table exists, whether or not any row matched.
-                return true;
+                if (rows.Length > 0)
+                    return true;
             }
             DataTable Checks = Data.Tables["Checks"];
             if (Checks != null)
@@ -330,7 +328,8 @@ namespace VELLENODataBase
                 {
                     row["valid"] = 1;
                 }
-                return true;
+                if (rows.Length > 0)
+                    return true;
             }
             DataTable Tickets = Data.Tables["Tickets"];
             if (Tickets != null)
