@@ -17,7 +17,7 @@ namespace Tests
     public class LoaderTests
     {
         /// <summary>Runs the loader with a registry that chooses IMSDBFREE; returns its exit code and the root folder.</summary>
-        static int RunLoader(string arguments, out string root)
+        internal static int RunLoader(string arguments, out string root, params string[] database)
         {
             root = DatabaseTests.NewFolder();
             string registry = DatabaseTests.NewFolder();
@@ -27,14 +27,14 @@ namespace Tests
                 @"Inserter\Database|OUTFileType|IMSXMLOUT",
                 @"Inserter\Database|DBFreeInterimPath|" + Path.Combine(root, "interim"),
                 @"Inserter\Database|DBFreeOutputRoot|" + Path.Combine(root, "out"),
-                @"Inserter\StoragePath|DocumentStoragePath|" + Path.Combine(root, "images") });
+                @"Inserter\StoragePath|DocumentStoragePath|" + Path.Combine(root, "images") }.Concat(database));
             var loader = ReceiverProcess.Start("mono", "Loader.exe " + arguments, registry, null);
             loader.WaitForExit(60000);
             return loader.ExitCode;
         }
 
         /// <summary>What the receiver stores for a batch: the adapter's files written as its data writer does.</summary>
-        static string StoreBatch()
+        internal static string StoreBatch()
         {
             string storage = DatabaseTests.NewFolder();
             DatabaseTests.SetValues(@"SOFTWARE\LanviTo\VELLENO\Receiver\StoragePaths", "StoragePath0", storage);
