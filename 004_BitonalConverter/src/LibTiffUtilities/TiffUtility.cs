@@ -49,22 +49,21 @@ namespace LibTiffUtilities
             output.SetField(TiffTag.SUBFILETYPE, 0);
             output.SetField(TiffTag.ORIENTATION, Orientation.TOPLEFT);
             output.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-            output.SetField(TiffTag.T6OPTIONS, 0);
             output.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
             output.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
 
             output.SetField(TiffTag.BITSPERSAMPLE, bpp);
             output.SetField(TiffTag.COMPRESSION, comp);
+            // the G4 option belongs to the G4 codec, known only once the compression is set
+            if (comp == Compression.CCITT_T6)
+                output.SetField(TiffTag.T6OPTIONS, 0);
         }
 
         private static void copyStrips(Tiff input, Tiff output)
         {
-            bool isEncoded = false;
-            FieldValue[] compression = input.GetField(TiffTag.COMPRESSION);
-            if (compression != null)
-            {
-                isEncoded = !(compression[0].ToInt() == (int)Compression.NONE);
-            }
+            // Strips are decoded and encoded again under the output's compression, which may differ
+            // from the input's.
+            bool isEncoded = true;
 
             // Calculate the number of strips in the image
             int numberOfStrips = input.NumberOfStrips();
