@@ -27,7 +27,7 @@ namespace DalvoRia
             ifxName = deviceName;
 
             API_DevCfg deviceConfig = null;
-            if (ifxApi.API_GetDevCfg(ifxName,ref deviceConfig) == ApiResultCode.AC_OK)
+            if (ifxApi.API_GetDevCfg(ifxName,ref deviceConfig) == ApiResultCode.Success)
             {
                 // Every comparison below uses lowercase literals, so they depend on the config
                 // holding lowercase text from this point on. SetSettings writes the same values

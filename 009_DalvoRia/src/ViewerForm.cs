@@ -23,6 +23,8 @@ namespace DalvoRia
         public ViewerForm()
         {
             InitializeComponent();
+            // Lay the pictures out again once the split panels have their shown size.
+            Shown += ViewerForm_SizeChanged;
             ifxApi = null;
             ifxName = "";
             apiExeLock = new object();
@@ -139,13 +141,11 @@ namespace DalvoRia
                     case CAMessageType.DevDisconnected:
                         ApiMsgDevDisconnected((DevDisconnected)msg);
                         break;
-                    case CAMessageType.ErrorMessage:
+                    case CAMessageType.CAErrorMessage:
                         ApiMsgErrorMessage((CAErrorMessage)msg);
                         break;
-                    case CAMessageType.Keepalive:
-                    case CAMessageType.StopBatch:
-                    case CAMessageType.StopSub:
-                    case CAMessageType.Key:
+                    case CAMessageType.EndBatch:
+                    case CAMessageType.EndSub:
                     case CAMessageType.DevConnected:
                     default:
                         break;
@@ -281,7 +281,7 @@ namespace DalvoRia
                 // Connects to the scanning service on the local machine at a fixed port; the
                 // handler is attached first so no message sent during setup is missed.
                 ApiResultCode apiRet = apiLocal.API_ClientInit("127.0.0.1", 5156);
-                if (apiRet != ApiResultCode.API_SUCCESS)
+                if (apiRet != ApiResultCode.Success)
                 {
                     MessageBox.Show("Cannot connect to iFX API\nMake sure DataReceiver.exe service is running.", "Connect Error");
                     ifxApi = null;
@@ -295,7 +295,7 @@ namespace DalvoRia
                 apiRet = ifxApi.API_ListAvailDev(ref devList);
                 // The first listed scanner is the one used; an empty list or an empty first name
                 // counts as failure.
-                if (apiRet != ApiResultCode.API_SUCCESS || devList.Length < 1 || devList[0] == "")
+                if (apiRet != ApiResultCode.Success || devList.Length < 1 || devList[0] == "")
                 {
                     MessageBox.Show("Cannot get available iFX scanners.", "List Error");
                     ifxApi = null;
@@ -304,7 +304,7 @@ namespace DalvoRia
                 ifxName = devList[0];
 
                 apiRet = ifxApi.API_ConnectDev(ifxName);
-                if (apiRet != ApiResultCode.API_SUCCESS)
+                if (apiRet != ApiResultCode.Success)
                 {
                     MessageBox.Show("Cannot connect to iFX scanner.", "Connect Error");
                     ifxApi = null;
@@ -332,7 +332,7 @@ namespace DalvoRia
             if (ifxApi != null)
             {
                 ApiResultCode apiRet = ifxApi.API_StartScanning(ifxName);
-                if (apiRet != ApiResultCode.API_SUCCESS)
+                if (apiRet != ApiResultCode.Success)
                 {
                     MessageBox.Show("Cannot start scanning", "iFX Scanner Error");
                 }
@@ -344,7 +344,7 @@ namespace DalvoRia
             if (ifxApi != null)
             {
                 ApiResultCode apiRet = ifxApi.API_StopScanning(ifxName);
-                if (apiRet != ApiResultCode.API_SUCCESS)
+                if (apiRet != ApiResultCode.Success)
                 {
                     MessageBox.Show("Cannot stop scanning", "iFX Scanner Error");
                 }

@@ -28,10 +28,10 @@ namespace DeviceStandIn
         static int port, documentsPerBatch = 3, batchNumber, nextSequence = 1, batchTotal;
         static string machineState = "IDLE";
         // Settings after the version, in the order SETDEVCFG / SETDEVCFGEX send them.
-        static string[] config = { "800", "OFF", "COUNT", "0", "USD", "200", "FRONT", "8" };
-        static string[] configEx = { "800", "OFF", "COUNT", "USD", "CURRENCY", "ON", "200", "FULL", "BOTH", "8",
-            "CHECK", "ON", "200", "FULL", "BOTH", "8", "TICKET", "OFF", "200", "FULL", "FRONT", "8",
-            "GENERIC", "OFF", "200", "FULL", "FRONT", "8", "SLIP", "OFF" };
+        static string[] config = { "800", "OFF", "SORT", "0", "USD", "200", "BOTH", "256" };
+        static string[] configEx = { "800", "OFF", "SORT", "USD", "CURRENCY", "ON", "200", "FULL", "BOTH", "256",
+            "CHECK", "OFF", "200", "FULL", "BOTH", "256", "TICKET", "OFF", "200", "FULL", "FRONT", "256",
+            "GENERIC", "OFF", "200", "FULL", "FRONT", "256", "SLIP", "OFF" };
 
         static int Main(string[] args)
         {

@@ -177,10 +177,12 @@ namespace iFX_SimpleDocAPI
 		{
 			if (commClient != null)
 			{
-				commClient.ShutDown();
+				// The handlers go first: shutting down makes the client report the host lost,
+				// whose handler would clear commClient under this method.
 				commClient.MessageReceived -= new CAHostMessageReceived(DataReceiverMsg);
 				commClient.HostConnected -= new CAHostConnected(DataReceiverConnected);
 				commClient.HostLost -= new CAHostLost(DataReceiverLost);
+				commClient.ShutDown();
 				commClient = null;
 			}
 		}
@@ -253,15 +255,12 @@ namespace iFX_SimpleDocAPI
 
 				// Issue a connect command
 				expResp = RcvrRespType.Command;
+				respRcvEvent.Reset();
 				// The connect reply is the HostConnected event, not a message, so success is
 				// judged by rcvrConnected rather than rcvdResp.
 				commClient.connect(rcvrIpAddr, rcvrPortNum);
 
 				// Wait for response
-				respRcvEvent.Reset();
-				// Reset comes after the command is sent, so a reply that arrives before Reset is
-				// erased and the wait runs the full timeout; the same order is used by every
-				// command below.
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -343,10 +342,10 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a list-all-devices command
 				expResp = RcvrRespType.Command;
+				respRcvEvent.Reset();
 				commClient.Send(new ListAllDev(OperationMode.Client));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -401,10 +400,10 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a list-available-devices command
 				expResp = RcvrRespType.Command;
+				respRcvEvent.Reset();
 				commClient.Send(new ListAvailDev(OperationMode.Client));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -456,10 +455,10 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a connect device command
 				expResp = RcvrRespType.Command;
+				respRcvEvent.Reset();
 				commClient.Send(new ConnectDev(OperationMode.Synchronous, deviceName));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -501,10 +500,10 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a disconnect device command
 				expResp = RcvrRespType.AckNak;
+				respRcvEvent.Reset();
 				commClient.Send(new DisconnectDev(OperationMode.Client, deviceName));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -534,10 +533,10 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a get-device-configuration command
 				expResp = RcvrRespType.Command;
+				respRcvEvent.Reset();
 				commClient.Send(new GetDevCfgEx(OperationMode.Synchronous));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -610,6 +609,7 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a set-device-configuration command
 				expResp = RcvrRespType.AckNak;
+				respRcvEvent.Reset();
 				// Booleans go out as "ON"/"OFF" strings; SlipEnabled is sent but never read back
 				// by MsgDevCfgEx.
 				commClient.Send(new SetDevCfgEx(OperationMode.Synchronous,
@@ -640,7 +640,6 @@ namespace iFX_SimpleDocAPI
 									cfg.SlipEnabled ? "ON" : "OFF"));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -671,11 +670,11 @@ namespace iFX_SimpleDocAPI
 			{
 				// Issue a start counting command
 				expResp = RcvrRespType.AckNak;
+				respRcvEvent.Reset();
 				// deviceName is not sent; the connected device is started.
 				commClient.Send(new StartCounting(OperationMode.Synchronous));
 
 				// Wait for response
-				respRcvEvent.Reset();
 				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
 				{
 					return ApiResultCode.RcvrNotResp;
@@ -689,13 +688,34 @@ namespace iFX_SimpleDocAPI
 		}
 
 		/// <summary>
-		/// Stop scanning request.  No command is sent to the receiver; the stop
-		/// is reported through the counting-stopped notification.
+		/// Stop the specified device; the stop is reported through the counting-stopped notification.
 		/// </summary>
 		/// <param name="deviceName">Desired machine</param>
 		/// <returns>Result code</returns>
 		public ApiResultCode API_StopScanning(string deviceName)
 		{
+			if (commClient == null || !rcvrConnected)
+			{
+				return ApiResultCode.RcvrNotConnected;
+			}
+
+			lock (cmdExeLock)
+			{
+				// Issue a stop counting command
+				expResp = RcvrRespType.AckNak;
+				respRcvEvent.Reset();
+				commClient.Send(new StopCounting(OperationMode.Synchronous));
+
+				// Wait for response
+				if (!respRcvEvent.WaitOne(ApiConst.RECEIVER_RESPONSE_TIMEOUT))
+				{
+					return ApiResultCode.RcvrNotResp;
+				}
+				if (rcvdResp == CAMessageType.Nak)
+				{
+					return ApiResultCode.RcvrNak;
+				}
+			}
 			return ApiResultCode.Success;
 		}
 
