@@ -10,7 +10,7 @@ namespace Tests
 {
     public class MessagingTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -14,15 +14,6 @@ namespace Tests
     /// </summary>
     public class WebDatabaseTests
     {
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static string[] WebDb(int port)
         {
             return new[] { @"Inserter\Database|DatabaseType|IMSWEBDB", @"Inserter\Database|URL|http://127.0.0.1:" + port + "/VELLENODataService.asmx",
@@ -32,7 +23,7 @@ namespace Tests
         [Fact]
         public void LoadedBatchIsKeptByTheService()
         {
-            int port = FreePort();
+            int port = MessagingTests.FreePort();
             string folder = DatabaseTests.NewFolder(), root;
             var service = ReceiverProcess.Start("mono", "WebDbService.exe " + port + " " + folder, DatabaseTests.NewFolder(), null);
             try
@@ -57,7 +48,7 @@ namespace Tests
         [Fact]
         public void ProxyFailsPlainlyWithoutTheService()
         {
-            int port = FreePort();
+            int port = MessagingTests.FreePort();
             foreach (string setting in WebDb(port))
             {
                 string[] p = setting.Split('|');

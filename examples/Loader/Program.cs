@@ -52,14 +52,11 @@ namespace Loader
         static bool LoadDevice(string deviceDir)
         {
             string deviceXml = Path.Combine(deviceDir, Path.GetFileName(deviceDir) + ".xml");
-            DeviceDataAdapter adapter = new DeviceArbitrator().GetDeviceClass(deviceXml);
+            DeviceDataAdapter adapter = SignOn(deviceXml);
             if (adapter == null)
             {
-                Console.Error.WriteLine("no adapter claims " + deviceXml);
                 return false;
             }
-            adapter.OpenDatabaseConnection();
-            Report(deviceXml, adapter.LoadFile(deviceXml));
             foreach (string batchDir in Ordered(Directory.GetDirectories(deviceDir)))
             {
                 string batchXml = Directory.GetFiles(batchDir, "*.xml").Single();
@@ -95,14 +92,11 @@ namespace Loader
         static bool LoadDbm(string deviceDir)
         {
             string deviceXml = Directory.GetFiles(deviceDir, "*.xml").Single();
-            DeviceDataAdapter adapter = new DeviceArbitrator().GetDeviceClass(deviceXml);
+            DeviceDataAdapter adapter = SignOn(deviceXml);
             if (adapter == null)
             {
-                Console.Error.WriteLine("no adapter claims " + deviceXml);
                 return false;
             }
-            adapter.OpenDatabaseConnection();
-            Report(deviceXml, adapter.LoadFile(deviceXml));
             foreach (string batchDir in Directory.GetDirectories(deviceDir))
             {
                 string batchXml = Directory.GetFiles(batchDir, "*.xml").Single();
@@ -110,6 +104,22 @@ namespace Loader
                 Report(batchXml, adapter.LoadFile(batchXml));
             }
             return true;
+        }
+
+        /// <summary>
+        /// The adapter that claims the device XML, connected to the database and holding the device.
+        /// </summary>
+        static DeviceDataAdapter SignOn(string deviceXml)
+        {
+            DeviceDataAdapter adapter = new DeviceArbitrator().GetDeviceClass(deviceXml);
+            if (adapter == null)
+            {
+                Console.Error.WriteLine("no adapter claims " + deviceXml);
+                return null;
+            }
+            adapter.OpenDatabaseConnection();
+            Report(deviceXml, adapter.LoadFile(deviceXml));
+            return adapter;
         }
 
         /// <summary>
