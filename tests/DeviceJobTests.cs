@@ -77,10 +77,8 @@ namespace Tests
         public void DeviceEventsAreRelayedAndTimeIsAnswered()
         {
             using (new ReceiverProcess())
-            using (var device = new FramedSocket("127.0.0.1"))
+            using (FramedSocket device = FramedSocket.SignOn("DEV03"))
             {
-                device.Send("CONTROL,DEVINIT,DEV03,LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
-                Assert.Equal("ACK;", device.Receive());
                 using (AppClient app = Reserve("DEV03"))
                 {
                     device.Send("CONTROL,GETTIME;");
@@ -88,10 +86,7 @@ namespace Tests
                     string[] events = { "MACHINESTATUS,IDLE,0,0", "READYTOFEEDSTATUS,0,1", "ERROR,42", "ERRORCLEARED", "POCKETCANCELLED,2",
                         "COUNTINGSTARTED", "COUNTINGSTOPPED" };
                     foreach (string e in events)
-                    {
-                        device.Send("CONTROL," + e + ";");
-                        Assert.Equal("ACK;", device.Receive());
-                    }
+                        Assert.Equal("ACK;", device.Control(e));
                     device.Send("CONTROL,COUNTVALUES,1,0,0,USD20,3;");
                     device.Send("CONTROL,DEVCFG,1,800,OFF,COUNT,0,USD,200,FRONT,8;");
                     Assert.Equal("IDLE", app.Next<MachineStatus>().MachineState);
@@ -111,18 +106,13 @@ namespace Tests
         public void ConfirmedDeviceDocumentWaitsForDocAccepted()
         {
             using (new ReceiverProcess())
-            using (var device = new FramedSocket("127.0.0.1"))
+            using (FramedSocket device = FramedSocket.SignOn("DEV04"))
             {
-                device.Send("CONTROL,DEVINIT,DEV04,LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
-                Assert.Equal("ACK;", device.Receive());
                 using (AppClient app = Reserve("DEV04"))
                 using (FramedSocket data = FramedSocket.Data("127.0.0.1"))
                 {
                     foreach (string m in new[] { "DOCCONFIRMATION,,Enable", "STARTBATCH,,12/01/2026 10:00:00,1", "STARTSUB,,12/01/2026 10:00:01,1,1" })
-                    {
-                        device.Send("CONTROL," + m + ";");
-                        Assert.Equal("ACK;", device.Receive());
-                    }
+                        Assert.Equal("ACK;", device.Control(m));
                     data.Write(AdapterTests.Packet(1, 0, 0, "USD", "20", "SN1", "Note", Front));
                     data.Write(AdapterTests.Packet(1, 1, 0, "USD", "20", "SN1", "Note", Back));
                     Assert.Null(app.Next<Document>(2000));
@@ -162,26 +152,18 @@ namespace Tests
         {
             using (new ReceiverProcess())
             {
-                Func<FramedSocket> signOn = () =>
-                {
-                    var d = new FramedSocket("127.0.0.1");
-                    d.Send("CONTROL,DEVINIT,DEV06,LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
-                    Assert.Equal("ACK;", d.Receive());
-                    return d;
-                };
-                Func<FramedSocket, string, string> send = (d, m) => { d.Send("CONTROL," + m + ";"); return d.Receive(); };
-                FramedSocket device = signOn();
-                Assert.Equal("ACK;", send(device, "STARTBATCH,,12/01/2026 10:00:00,5"));
-                Assert.Equal("ACK;", send(device, "STARTSUB,,12/01/2026 10:00:01,5,1"));
+                FramedSocket device = FramedSocket.SignOn("DEV06");
+                Assert.Equal("ACK;", device.Control("STARTBATCH,,12/01/2026 10:00:00,5"));
+                Assert.Equal("ACK;", device.Control("STARTSUB,,12/01/2026 10:00:01,5,1"));
                 device.Dispose();
                 Thread.Sleep(2500);
-                device = signOn();
-                Assert.Equal("ACK;", send(device, "ENDSUB,,12/01/2026 10:01:00,5,1,0"));
-                Assert.Equal("ACK;", send(device, "ENDBATCH,,12/01/2026 10:02:00,5,1"));
+                device = FramedSocket.SignOn("DEV06");
+                Assert.Equal("ACK;", device.Control("ENDSUB,,12/01/2026 10:01:00,5,1,0"));
+                Assert.Equal("ACK;", device.Control("ENDBATCH,,12/01/2026 10:02:00,5,1"));
                 device.Dispose();
                 Thread.Sleep(2500);
-                device = signOn();
-                Assert.Equal("ACK;", send(device, "STARTBATCH,,12/01/2026 11:00:00,6"));
+                device = FramedSocket.SignOn("DEV06");
+                Assert.Equal("ACK;", device.Control("STARTBATCH,,12/01/2026 11:00:00,6"));
                 device.Dispose();
             }
         }

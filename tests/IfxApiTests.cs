@@ -23,14 +23,7 @@ namespace Tests
                 Assert.Equal(ApiResultCode.Success, Ifx.API_ClientInit("127.0.0.1", 5156));
             }
 
-            public T Next<T>(int milliseconds = 15000) where T : CAMessage
-            {
-                CAMessage m;
-                DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-                while (Events.TryTake(out m, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-                    if (m is T) return (T)m;
-                return null;
-            }
+            public T Next<T>(int milliseconds = 15000) where T : CAMessage { return AppClient.Next<T>(Events, milliseconds); }
 
             public string[] Available()
             {
@@ -109,20 +102,15 @@ namespace Tests
         public void ReconciliationHoldsDocumentsUntilValidated()
         {
             using (new ReceiverProcess())
-            using (var device = new FramedSocket("127.0.0.1"))
+            using (FramedSocket device = FramedSocket.SignOn("DEV03"))
             {
-                device.Send("CONTROL,DEVINIT,DEV03,LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
-                Assert.Equal("ACK;", device.Receive());
                 using (var api = new Api())
                 using (FramedSocket data = FramedSocket.Data("127.0.0.1"))
                 {
                     Assert.Equal(ApiResultCode.Success, api.Ifx.API_EnableBatchReconciliation());
                     Assert.Equal(ApiResultCode.Success, api.Ifx.API_ConnectDev("DEV03"));
                     foreach (string m in new[] { "STARTBATCH,,12/01/2026 10:00:00,1", "STARTSUB,,12/01/2026 10:00:01,1,1" })
-                    {
-                        device.Send("CONTROL," + m + ";");
-                        Assert.Equal("ACK;", device.Receive());
-                    }
+                        Assert.Equal("ACK;", device.Control(m));
                     byte[] image = DatabaseTests.PngImage(System.Drawing.Color.White).ToArray();
                     for (uint seq = 1; seq <= 2; seq++)
                         for (int side = 0; side < 2; side++)

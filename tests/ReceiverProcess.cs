@@ -98,8 +98,10 @@ namespace Tests
 
         public void Send(CAMessage message) { client.Send(message); }
 
+        public T Next<T>(int milliseconds = 15000) where T : CAMessage { return Next<T>(received, milliseconds); }
+
         /// <summary>The next message of that type; the ones before it are passed over.</summary>
-        public T Next<T>(int milliseconds = 15000) where T : CAMessage
+        public static T Next<T>(BlockingCollection<CAMessage> received, int milliseconds) where T : CAMessage
         {
             CAMessage m;
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
@@ -152,6 +154,22 @@ namespace Tests
                 got += n;
             }
             return buffer;
+        }
+
+        /// <summary>A device control socket from 127.0.0.1 that has signed on (ACK).</summary>
+        public static FramedSocket SignOn(string deviceId)
+        {
+            var device = new FramedSocket("127.0.0.1");
+            device.Send("CONTROL,DEVINIT," + deviceId + ",LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
+            Xunit.Assert.Equal("ACK;", device.Receive());
+            return device;
+        }
+
+        /// <summary>Sends "CONTROL,message;" and returns the receiver's reply.</summary>
+        public string Control(string message)
+        {
+            Send("CONTROL," + message + ";");
+            return Receive();
         }
 
         /// <summary>A device data socket: the receiver pings it and it answers with a header of its own.</summary>

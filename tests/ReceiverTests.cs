@@ -10,10 +10,8 @@ namespace Tests
         public void DeviceSignsOnAndTrialLimitRefusesTheSecond()
         {
             using (var receiver = new ReceiverProcess())
-            using (var first = new FramedSocket("127.0.0.1"))
+            using (FramedSocket first = FramedSocket.SignOn("DEV01"))
             {
-                first.Send("CONTROL,DEVINIT,DEV01,LCS,127.0.0.1,127.0.0.1,127.0.0.1;");
-                Assert.Equal("ACK;", first.Receive());
                 Assert.True(File.Exists(Path.Combine(ReceiverProcess.Folder, "key.emk")));
 
                 using (var second = new FramedSocket("127.0.0.2"))

@@ -25,14 +25,13 @@ namespace DataReceiver
     {
         private readonly string deviceID;
         private readonly BlockingCollection<Tuple<string, byte[]>> queue = new BlockingCollection<Tuple<string, byte[]>>();
-        private readonly Thread writerThread;
 
         public event DoneMessage WriterDone;
 
         public DeviceDataWriter(string deviceID)
         {
             this.deviceID = deviceID;
-            writerThread = new Thread(WriterThread);
+            Thread writerThread = new Thread(WriterThread);
             writerThread.Name = "WRT" + deviceID;
             writerThread.IsBackground = true;
             writerThread.Start();

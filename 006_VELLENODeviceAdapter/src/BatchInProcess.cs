@@ -24,12 +24,7 @@ namespace VELLENODeviceAdapter
         public string BatchTextFieldD;
         public string BatchTextFieldE;
         public string BatchTextFieldF;
-        private string batchInformationFilePath;
-
-        public string sBatchInformationFilePath
-        {
-            set { batchInformationFilePath = value; }
-        }
+        public string sBatchInformationFilePath;
 
         /// <summary>
         /// A batch whose start was refused has its start time cleared and is not active.
@@ -114,12 +109,7 @@ namespace VELLENODeviceAdapter
         public string SubBatchTextFieldD;
         public string SubBatchTextFieldE;
         public string SubBatchTextFieldF;
-        private string subBatchInformationFilePath;
-
-        public string sSubBatchInformationFilePath
-        {
-            set { subBatchInformationFilePath = value; }
-        }
+        public string sSubBatchInformationFilePath;
 
         public bool SubBatchActive
         {
