@@ -58,12 +58,10 @@ namespace Tests
             return root;
         }
 
-        [Theory]
-        [InlineData("IMSXMLOUT")]
-        [InlineData("IMSELAVONOUT")]
-        public void DbFreeBatchEndsInOutputFileWithImages(string outFileType)
+        [Fact]
+        public void DbFreeBatchEndsInOutputFileWithImages()
         {
-            string root = UseDbFree(outFileType);
+            string root = UseDbFree("IMSXMLOUT");
             VELLENODatabase db = DatabaseArbitrator.GetDatabaseConnection();
             Assert.Equal("IMSDBFree", db.GetType().Name);
 

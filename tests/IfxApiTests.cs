@@ -32,6 +32,12 @@ namespace Tests
                 return names;
             }
 
+            /// <summary>Waits until the device has signed on and no application holds it.</summary>
+            public void WaitUntilAvailable(string device)
+            {
+                for (int i = 0; i < 50 && !Available().Contains(device); i++) System.Threading.Thread.Sleep(200);
+            }
+
             public void Dispose() { Ifx.Dispose(); }
         }
 
@@ -44,9 +50,9 @@ namespace Tests
                 var standIn = DeviceJobTests.StandIn(receiver, "DEV01", "127.0.0.1", 40, device);
                 try
                 {
-                    using (DeviceJobTests.Reserve("DEV01")) { }
                     using (var api = new Api())
                     {
+                        api.WaitUntilAvailable("DEV01");
                         string[] all = null;
                         Assert.Equal(ApiResultCode.Success, api.Ifx.API_ListAllDev(ref all));
                         Assert.Equal(new[] { "DEV01" }, all);
@@ -78,9 +84,9 @@ namespace Tests
                 var standIn = DeviceJobTests.StandIn(receiver, "DEV02", "127.0.0.1", 1, null);
                 try
                 {
-                    using (DeviceJobTests.Reserve("DEV02")) { }
                     using (var api = new Api())
                     {
+                        api.WaitUntilAvailable("DEV02");
                         Assert.Equal(ApiResultCode.Success, api.Ifx.API_ConnectDev("DEV02"));
                         API_DevCfg cfg = null;
                         Assert.Equal(ApiResultCode.Success, api.Ifx.API_GetDevCfg("DEV02", ref cfg));

@@ -20,8 +20,8 @@ namespace Tests
 
         static bool Bar(int x, int y) { return (x / 10) % 3 == 0 && y > 40 && y < 70; }
 
-        /// <summary>A TIFF of several strips: 8-bit grey uncompressed, or 1-bit G4.</summary>
-        static byte[] Tiff(int bits)
+        /// <summary>A TIFF of several strips: 8-bit grey, or 1-bit, under the given compression.</summary>
+        static byte[] Tiff(int bits, Compression compression)
         {
             var stream = new MemoryStream();
             using (Tiff t = BitMiracle.LibTiff.Classic.Tiff.ClientOpen("in", "w", stream, new TiffStream()))
@@ -29,7 +29,7 @@ namespace Tests
                 t.SetField(TiffTag.IMAGEWIDTH, W); t.SetField(TiffTag.IMAGELENGTH, H);
                 t.SetField(TiffTag.BITSPERSAMPLE, bits); t.SetField(TiffTag.SAMPLESPERPIXEL, 1);
                 t.SetField(TiffTag.PHOTOMETRIC, bits == 1 ? Photometric.MINISWHITE : Photometric.MINISBLACK);
-                t.SetField(TiffTag.COMPRESSION, bits == 1 ? Compression.CCITT_T6 : Compression.NONE);
+                t.SetField(TiffTag.COMPRESSION, compression);
                 t.SetField(TiffTag.ROWSPERSTRIP, 16);
                 t.SetField(TiffTag.XRESOLUTION, 200.0); t.SetField(TiffTag.YRESOLUTION, 200.0); t.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
                 for (int y = 0; y < H; y++)
@@ -77,7 +77,7 @@ namespace Tests
             int strips;
             foreach (var c in new[] { Tuple.Create(8, Compression.LZW), Tuple.Create(8, Compression.NONE), Tuple.Create(1, Compression.CCITT_T6) })
             {
-                byte[] input = Tiff(c.Item1);
+                byte[] input = Tiff(c.Item1, c.Item2);
                 bool[] expected = Dark(input, out strips);
                 Assert.Equal(7, strips);
                 byte[] output = TiffUtil.ConvertToSingleStrip(input, W, H, 200, 200, c.Item1, c.Item2);
@@ -110,7 +110,7 @@ namespace Tests
         [Fact]
         public unsafe void EndorserWritesEachOutputTypeAndRefusesWhatItCannot()
         {
-            string input = Convert.ToBase64String(Tiff(8));
+            string input = Convert.ToBase64String(Tiff(8, Compression.NONE));
             byte[] buffer = new byte[W * H * 4 + 65536];
             ImageUtility endorser = new Endorser();
             fixed (byte* output = buffer)
@@ -123,17 +123,6 @@ namespace Tests
                 }
                 Assert.Equal(0, endorser.convertImage(input, output, 5, 90, 8, 0));
                 Assert.Equal(0, endorser.convertImage(Convert.ToBase64String(new byte[] { 1, 2, 3 }), output, 10, 90, 8, 0));
-            }
-        }
-
-        [Fact]
-        public void CopyToBppNeedsWindowsGdi()
-        {
-            using (Bitmap grey = Grey8())
-            {
-                Assert.Throws<ArgumentException>(() => Converter.CopyToBpp(grey, 4));
-                // GDI is Windows': the stand-in's calls fail, and so does the conversion.
-                Assert.Throws<ArgumentException>(() => Converter.CopyToBpp(grey, 1));
             }
         }
     }

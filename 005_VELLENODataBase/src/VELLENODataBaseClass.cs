@@ -222,7 +222,8 @@ namespace VELLENODataBase
         public override bool FindDevice(string DeviceID)
         {
             // Every override below passes its arguments straight to the service, with no local
-            // checks, and returns its result as is.
+            // checks, and returns its result as is; only GetConfigurationValue and
+            // SetConfigurationValue catch the service's failure.
             return ipush.FindDevice(DeviceID);
         }
 

@@ -3,7 +3,7 @@
 //   ImageEndorse <image> <output> <outputType> <outDepth> <singleStrip 0|1> [endorsement line ...]
 //       outputType 0/1/2 = TIFF none/G4/LZW, 10 = JPEG, 11 = BMP; outDepth 1 or 8; with endorsement lines
 //       they are drawn on the image (Endorser.convertImageDraw), without them it is only converted (convertImage)
-//   ImageEndorse --strip <tiff> <output> <outDepth> <compression>    (TiffUtil.ConvertToSingleStrip)
+//   ImageEndorse --strip <tiff> <output> <outDepth>                  (TiffUtil.ConvertToSingleStrip, under the TIFF's own compression)
 //   ImageEndorse --copytobpp <image> <output> <bpp>                  (Converter.CopyToBpp, Windows GDI)
 using System;
 using System.Drawing;
@@ -24,10 +24,13 @@ namespace ImageEndorse
             if (args[0] == "--strip")
             {
                 byte[] tiff = File.ReadAllBytes(args[1]);
+                Compression compression;
+                using (Tiff source = Tiff.Open(args[1], "r"))
+                    compression = (Compression)source.GetField(TiffTag.COMPRESSION)[0].ToInt();
                 using (Bitmap image = new Bitmap(new MemoryStream(tiff)))
                 {
                     byte[] strip = TiffUtil.ConvertToSingleStrip(tiff, image.Width, image.Height, image.HorizontalResolution, image.VerticalResolution,
-                        int.Parse(args[3]), (Compression)int.Parse(args[4]));
+                        int.Parse(args[3]), compression);
                     return Write(args[2], strip);
                 }
             }

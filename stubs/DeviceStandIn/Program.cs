@@ -30,8 +30,8 @@ namespace DeviceStandIn
         // Settings after the version, in the order SETDEVCFG / SETDEVCFGEX send them.
         static string[] config = { "800", "OFF", "SORT", "0", "USD", "200", "BOTH", "256" };
         static string[] configEx = { "800", "OFF", "SORT", "USD", "CURRENCY", "ON", "200", "FULL", "BOTH", "256",
-            "CHECK", "OFF", "200", "FULL", "BOTH", "256", "TICKET", "OFF", "200", "FULL", "FRONT", "256",
-            "GENERIC", "OFF", "200", "FULL", "FRONT", "256", "SLIP", "OFF" };
+            "CHECK", "OFF", "200", "FULL", "BOTH", "256", "TICKET", "OFF", "200", "FULL", "FACEONLY", "256",
+            "GENERIC", "OFF", "200", "FULL", "FACEONLY", "256", "SLIP", "OFF" };
 
         static int Main(string[] args)
         {

@@ -61,9 +61,12 @@ namespace LibTiffUtilities
 
         private static void copyStrips(Tiff input, Tiff output)
         {
-            // Strips are decoded and encoded again under the output's compression, which may differ
-            // from the input's.
-            bool isEncoded = true;
+            bool isEncoded = false;
+            FieldValue[] compression = input.GetField(TiffTag.COMPRESSION);
+            if (compression != null)
+            {
+                isEncoded = !(compression[0].ToInt() == (int)Compression.NONE);
+            }
 
             // Calculate the number of strips in the image
             int numberOfStrips = input.NumberOfStrips();
