@@ -69,9 +69,11 @@ namespace Tests
             return p;
         }
 
+        /// <summary>Whether the port listens. The probe comes from an address no device uses: the receiver keeps
+        /// it waiting, and one from 127.0.0.1 would be taken for the next device's data socket.</summary>
         static bool Listening(int port)
         {
-            try { using (new TcpClient("127.0.0.1", port)) return true; }
+            try { using (new FramedSocket("127.0.0.254", port)) return true; }
             catch (SocketException) { return false; }
         }
 
