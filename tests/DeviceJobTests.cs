@@ -24,11 +24,11 @@ namespace Tests
             return path;
         }
 
-        internal static System.Diagnostics.Process StandIn(ReceiverProcess receiver, string id, string address, int documents, BlockingCollection<string> output)
+        internal static System.Diagnostics.Process StandIn(ReceiverProcess receiver, string id, string address, int documents, BlockingCollection<string> output, byte[] image = null)
         {
             string front = Path.Combine(receiver.Storage, "..", "front.png"), back = Path.Combine(receiver.Storage, "..", "back.png");
-            File.WriteAllBytes(front, Front);
-            File.WriteAllBytes(back, Back);
+            File.WriteAllBytes(front, image ?? Front);
+            File.WriteAllBytes(back, image ?? Back);
             return receiver.Start("mono", "DeviceStandIn.exe 127.0.0.1 7272 " + id + " " + address + " " + front + " " + back + " " + documents,
                 line => { if (output != null) output.Add(line); });
         }
@@ -130,21 +130,29 @@ namespace Tests
             var output = new BlockingCollection<string>();
             using (var receiver = new ReceiverProcess("Queueing|QueueHWM|10", "Queueing|QueueLWM|2"))
             {
-                var device = StandIn(receiver, "DEV05", "127.0.0.1", 40, output);
+                // Images large enough that the socket of an application that stops reading fills, and the queue behind it.
+                var device = StandIn(receiver, "DEV05", "127.0.0.1", 40, output, new byte[1 << 20]);
                 try
                 {
                     using (AppClient app = Reserve("DEV05"))
                     {
+                        app.Reading.Reset();
                         app.Send(new StartCounting(OperationMode.Synchronous));
+                        Assert.True(NextLine(output, "iFX, PAUSEPROCESSING;"));
+                        app.Reading.Set();
+                        Assert.True(NextLine(output, "iFX, RESUMEPROCESSING;"));
                         Assert.NotNull(app.Next<CountingStopped>(30000));
                     }
-                    string[] lines = output.ToArray();
-                    int pause = Array.FindIndex(lines, l => l.Contains("iFX, PAUSEPROCESSING;"));
-                    Assert.True(pause >= 0);
-                    Assert.True(Array.FindIndex(lines, pause, l => l.Contains("iFX, RESUMEPROCESSING;")) > pause);
                 }
                 finally { device.Kill(); }
             }
+        }
+
+        static bool NextLine(BlockingCollection<string> output, string text)
+        {
+            string line;
+            while (output.TryTake(out line, 30000)) if (line.Contains(text)) return true;
+            return false;
         }
 
         [Fact]

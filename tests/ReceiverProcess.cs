@@ -91,10 +91,12 @@ namespace Tests
     {
         readonly CAClient client = new CAClient("127.0.0.1", 5156);
         readonly BlockingCollection<CAMessage> received = new BlockingCollection<CAMessage>();
+        /// <summary>While reset, the client reads nothing after its next message, as a slow application.</summary>
+        public readonly ManualResetEvent Reading = new ManualResetEvent(true);
 
         public AppClient()
         {
-            client.MessageReceived += m => { received.Add(m); return null; };
+            client.MessageReceived += m => { received.Add(m); Reading.WaitOne(); return null; };
             for (int i = 0; i < 100 && !client.Connected; i++) Thread.Sleep(100);
         }
 
