@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using BitMiracle.LibTiff.Classic;
 using BitonalConverter;
@@ -117,12 +118,29 @@ namespace Tests
             {
                 foreach (int type in new[] { 0, 2, 10, 11 })
                 {
-                    int length = endorser.convertImageDraw(input, new[] { "PAID" }, output, type, 90, 5, 5, 0, 10, 8, 0);
+                    int length = endorser.convertImageDraw(input, new[] { "PAID" }, output, buffer.Length, type, 90, 5, 5, 0, 10, 8, 0);
                     using (var image = new Bitmap(new MemoryStream(buffer, 0, length)))
                         Assert.Equal(new Size(W, H), image.Size);
                 }
-                Assert.Equal(0, endorser.convertImage(input, output, 5, 90, 8, 0));
-                Assert.Equal(0, endorser.convertImage(Convert.ToBase64String(new byte[] { 1, 2, 3 }), output, 10, 90, 8, 0));
+                Assert.Equal(0, endorser.convertImage(input, output, buffer.Length, 5, 90, 8, 0));
+                Assert.Equal(0, endorser.convertImage(Convert.ToBase64String(new byte[] { 1, 2, 3 }), output, buffer.Length, 10, 90, 8, 0));
+
+                // an output larger than the caller's buffer is not written past its end
+                buffer[100] = 0xA5;
+                Assert.Equal(0, endorser.convertImage(input, output, 100, 0, 90, 8, 0));
+                Assert.Equal(0xA5, buffer[100]);
+
+                // a colour image asked for at one bit comes out one bit (or, without Windows GDI, not at all), never mislabelled
+                var colour = new MemoryStream();
+                using (Bitmap rgb = new Bitmap(W, H, PixelFormat.Format24bppRgb))
+                {
+                    for (int y = 0; y < H; y++) for (int x = 0; x < W; x++) rgb.SetPixel(x, y, Bar(x, y) ? Color.DarkBlue : Color.White);
+                    rgb.Save(colour, ImageFormat.Bmp);
+                }
+                int bitonal = endorser.convertImage(Convert.ToBase64String(colour.ToArray()), output, buffer.Length, 0, 90, 1, 1);
+                int strips;
+                if (bitonal > 0)
+                    Assert.Equal(Dark(Tiff(8, Compression.NONE), out strips), Dark(buffer.Take(bitonal).ToArray(), out strips));
             }
         }
     }

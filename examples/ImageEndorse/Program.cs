@@ -56,8 +56,8 @@ namespace ImageEndorse
             {
                 ImageUtility endorser = new Endorser();
                 length = endorsements.Length > 0
-                    ? endorser.convertImageDraw(Convert.ToBase64String(input), endorsements, buffer, int.Parse(args[2]), 90, 5, 5, 0, 10, int.Parse(args[3]), int.Parse(args[4]))
-                    : endorser.convertImage(Convert.ToBase64String(input), buffer, int.Parse(args[2]), 90, int.Parse(args[3]), int.Parse(args[4]));
+                    ? endorser.convertImageDraw(Convert.ToBase64String(input), endorsements, buffer, output.Length, int.Parse(args[2]), 90, 5, 5, 0, 10, int.Parse(args[3]), int.Parse(args[4]))
+                    : endorser.convertImage(Convert.ToBase64String(input), buffer, output.Length, int.Parse(args[2]), 90, int.Parse(args[3]), int.Parse(args[4]));
             }
             return Write(args[1], output.Take(length).ToArray());
         }

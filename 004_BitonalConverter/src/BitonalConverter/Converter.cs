@@ -58,7 +58,7 @@ namespace BitonalConverter
             { 
                 sf.FormatFlags = StringFormatFlags.DirectionVertical;
             }
-            SizeF minSize = getFontWindow(longestString(endorsements), fnt, sf);
+            SizeF minSize = getFontWindow(longestString(endorsements), fnt, sf, source.HorizontalResolution, source.VerticalResolution);
             int top, left, bottom, right;
 
             if (endOrnt == 0) // horizontal
@@ -191,6 +191,7 @@ namespace BitonalConverter
             source.UnlockBits(sourceBmapData);
             txtBmap.Dispose();
             fnt.Dispose();
+            sf.Dispose();
         }
 
         public static Bitmap DSPBitonal(Bitmap source)
@@ -347,11 +348,11 @@ namespace BitonalConverter
             }
             return longest;
         }
-        private static SizeF getFontWindow(string line, Font f, StringFormat sf)
+        private static SizeF getFontWindow(string line, Font f, StringFormat sf, float hres, float vres)
         {
             SizeF ret;
             Bitmap b = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
-            b.SetResolution(200, 200);
+            b.SetResolution(hres, vres);
             using (Graphics graph = Graphics.FromImage(b))
             {
                 ret = graph.MeasureString(line, f, 3000, sf);

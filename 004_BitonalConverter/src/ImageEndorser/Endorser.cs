@@ -9,15 +9,17 @@ namespace ImageEndorser
 {
     public interface ImageUtility
     {
-        unsafe int convertImageDraw(string base64image, string[] endorsements, byte* outputImage, int outputType, int quality, int endOrgnX, int endOrgnY, int endOrnt, int endSize, int outDepth, int forceSingleStrip);
-        unsafe int convertImage(string base64image, byte* outputImage, int outputType, int quality, int outDepth, int forceSingleStrip);
+        unsafe int convertImageDraw(string base64image, string[] endorsements, byte* outputImage, int outputSize, int outputType, int quality, int endOrgnX, int endOrgnY, int endOrnt, int endSize, int outDepth, int forceSingleStrip);
+        unsafe int convertImage(string base64image, byte* outputImage, int outputSize, int outputType, int quality, int outDepth, int forceSingleStrip);
     }
 
     public class Endorser : ImageUtility
     {
-        public unsafe int convertImageDraw(string base64image, string[] endorsements, byte* outputImage, int outputType, int quality, int endOrgnX, int endOrgnY, int endOrnt, int endSize, int outDepth, int forceSingleStrip)
+        public unsafe int convertImageDraw(string base64image, string[] endorsements, byte* outputImage, int outputSize, int outputType, int quality, int endOrgnX, int endOrgnY, int endOrnt, int endSize, int outDepth, int forceSingleStrip)
         {
             byte[] output = endorse(base64image, endorsements, outputType, quality, endOrgnX, endOrgnY, endOrnt, endSize, outDepth, true, forceSingleStrip == 0 ? false : true);
+            if (output.Length > outputSize)
+                return 0;
             for (int i = 0; i < output.Length; i++)
             {
                 outputImage[i] = output[i];
@@ -25,9 +27,11 @@ namespace ImageEndorser
             return output.Length;
         }
 
-        public unsafe int convertImage(string base64image, byte* outputImage, int outputType, int quality, int outDepth, int forceSingleStrip)
+        public unsafe int convertImage(string base64image, byte* outputImage, int outputSize, int outputType, int quality, int outDepth, int forceSingleStrip)
         {
             byte[] output = endorse(base64image, null, outputType, quality, 0, 0, 0, 0, outDepth, false, forceSingleStrip == 0 ? false : true);
+            if (output.Length > outputSize)
+                return 0;
             for (int i = 0; i < output.Length; i++)
             {
                 outputImage[i] = output[i];
@@ -47,7 +51,7 @@ namespace ImageEndorser
                     int adjY = (int)(endOrgnY * img.VerticalResolution * 0.0394 + .5);
                     BitonalConverter.Converter.drawText(img, endorsements, adjX, adjY, endOrnt, endSize);
                 }
-                if( ( img.PixelFormat == PixelFormat.Format8bppIndexed && outDepth == 1 ) ||
+                if( ( img.PixelFormat != PixelFormat.Format1bppIndexed && outDepth == 1 ) ||
                     ( img.PixelFormat == PixelFormat.Format1bppIndexed && outDepth == 8 ) ||
                     img.PixelFormat == PixelFormat.Format4bppIndexed )
                 {
@@ -95,6 +99,8 @@ namespace ImageEndorser
                         ep = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
                         break;
                     default: // unsupported output type
+                        img.Dispose();
+                        tiffStream.Dispose();
                         return new byte[0];
                 }
 

@@ -150,11 +150,11 @@ namespace LibTiffUtilities
                     m_position += (int)offset;
                     return m_position;
                 case SeekOrigin.End:
-                    if (m_bytes.Length - offset < 0)
+                    if (m_bytes.Length + offset < 0)
                     {
                         return -1;
                     }
-                    m_position = (int)(m_bytes.Length - offset);
+                    m_position = (int)(m_bytes.Length + offset);
                     return m_position;
                 default:
                     return -1;
