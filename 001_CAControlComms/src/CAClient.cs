@@ -154,9 +154,14 @@ namespace CAControlComms
                         // A 4-byte buffer, the size of an int, for the length prefix.
                         byte[] MessageSizeBuffer = BitConverter.GetBytes(MessageSize);
 
-                        // Assumes all 4 prefix bytes arrive in one Receive; the value is read in
-                        // machine byte order, matching Send.
-                        MySocket.Receive(MessageSizeBuffer, MessageSizeBuffer.Length, SocketFlags.None);
+                        // The 4 prefix bytes may come in several reads; the value is read in
+                        // machine byte order, matching Send. A zero-byte read means the peer closed.
+                        for (int Got = 0, Read; Got < MessageSizeBuffer.Length; Got += Read)
+                        {
+                            Read = MySocket.Receive(MessageSizeBuffer, Got, MessageSizeBuffer.Length - Got, SocketFlags.None);
+                            if (Read == 0)
+                                throw new IOException("Connection closed while receiving message.");
+                        }
                         MessageSize = BitConverter.ToInt32(MessageSizeBuffer, 0);
 
                         // Zero is allowed and yields an empty message buffer; negative sizes end
@@ -207,8 +212,8 @@ namespace CAControlComms
                         if (HostLost != null)
                         {
                             // The handler decides whether to keep reconnecting; returning false
-                            // ends the thread.
-                            KeepSwimming = HostLost();
+                            // ends the thread, and so does a ShutDown made before.
+                            KeepSwimming = HostLost() && KeepSwimming;
                         }
 
                         if (KeepSwimming)

@@ -73,7 +73,9 @@ namespace CAControlComms
                     //first four bytes give the buffer size
                     int bufferSize = 0;
                     byte[] bufferSizeBytes = BitConverter.GetBytes(bufferSize);
-                    MySocket.Receive(bufferSizeBytes, bufferSizeBytes.Length, SocketFlags.None);
+                    // the four bytes may come in several reads; a connection closed before them leaves the size 0
+                    for (int got = 0, read = 1; got < bufferSizeBytes.Length && read > 0; got += read)
+                        read = MySocket.Receive(bufferSizeBytes, got, bufferSizeBytes.Length - got, SocketFlags.None);
                     bufferSize = BitConverter.ToInt32(bufferSizeBytes, 0);
 
                     if (bufferSize <= 0)
@@ -96,6 +98,11 @@ namespace CAControlComms
                         while (totalBytesReceived < bufferSize)
                         {
                             int received = MySocket.Receive(chunk, 0, Math.Min(chunk.Length, bufferSize - totalBytesReceived), SocketFlags.None);
+                            if (received == 0) // closed before the whole frame came: the client is lost
+                            {
+                                this.ShutDown();
+                                throw new SocketException((int)SocketError.ConnectionReset);
+                            }
                             frame.Write(chunk, 0, received);
                             totalBytesReceived += received;
                         }

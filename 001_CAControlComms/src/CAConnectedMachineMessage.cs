@@ -36,15 +36,13 @@ namespace CAControlComms
         }
 
         /// <summary>
-        /// Every name becomes a sibling text node under one MachineNames element, so adjacent names
-        /// serialize as one run of text with no separator.
+        /// Every name becomes a Machine element under one MachineNames element.
         /// </summary>
         public CAConnectedMachineMessage(OperationMode op, List<String> machines)
         {
             this.Operation = op;
             InitializeMessage();
-            // The list is created empty and is never filled from the machines argument here.
-            machineNames = new List<string>();
+            machineNames = new List<string>(machines);
 
             XmlElement Host = Doc.CreateElement("CAConnectedMachineMessage");
             XmlElement operation = Doc.CreateElement("Operation");
@@ -52,12 +50,13 @@ namespace CAControlComms
             operation.AppendChild(opText);
             Host.AppendChild(operation);
 
-            XmlText machineText;
+            XmlElement machineElement;
             operation = Doc.CreateElement("MachineNames");
             foreach (String machine in machines)
             {
-                machineText = Doc.CreateTextNode(machine);
-                operation.AppendChild(machineText);
+                machineElement = Doc.CreateElement("Machine");
+                machineElement.AppendChild(Doc.CreateTextNode(machine));
+                operation.AppendChild(machineElement);
             }
             Host.AppendChild(operation);
 
@@ -82,11 +81,10 @@ namespace CAControlComms
                 value = list.Item(0);
                 if (value.HasChildNodes)
                 {
-                    // Each child node's Value is taken as one name; a nested element child would
-                    // add null.
+                    // Each child node's text is taken as one name.
                     foreach (XmlNode node in value.ChildNodes)
                     {
-                        machineNames.Add(node.Value);
+                        machineNames.Add(node.InnerText);
                     }
                 }
             }

@@ -94,6 +94,8 @@ namespace CAControlComms
 		private void BuildMessage(OperationMode op, string machine, int resp)
 		{
 			Operation = op;
+			Machine = machine;
+			Response = resp;
 			InitializeMessage();
 			XmlElement Rt = Doc.CreateElement("CACollectionProcessMessage");
 			XmlElement ele = Doc.CreateElement("Operation");
@@ -503,6 +505,8 @@ namespace CAControlComms
 			this.sequenceNumber = sequenceNumber;
 			this.serial = serial;
 			this.pocketNumber = pocketNumber;
+			this.frontImage = frontImage;
+			this.backImage = backImage;
 			InitializeMessage();
 			XmlElement Rt = Doc.CreateElement(Type.ToString());
 			Rt.SetAttribute("responseType", "AckNak");

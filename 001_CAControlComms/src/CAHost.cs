@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using VELLENOCommon;
 
 namespace CAControlComms
 {
@@ -93,7 +94,8 @@ namespace CAControlComms
                             newGuy.ClientLost += new CAConnectedClientLost(nc_ClientLost);
                             newGuy.startRead();
                             //finally add to client connection list
-                            Clients.Add(newGuy);
+                            lock (Clients)
+                                Clients.Add(newGuy);
                             //generate ClientConnected event
                             if (ClientConnected != null)
                             {
@@ -103,14 +105,24 @@ namespace CAControlComms
                     }
                 }//A catch because this thread blocks and KeepSwimming could
                 //very easily be true when ShutDown() gets called, which would throw an exception.
-                //So we want this thread to die quietly in that instance.
-                catch
+                //So we want this thread to die quietly in that instance; any other failure is
+                //logged and the listen socket closed before the next try.
+                catch (Exception ex)
                 {
-                    foreach (CAClientConnection CC in Clients)
+                    lock (Clients)
                     {
-                        CC.ShutDown();
+                        foreach (CAClientConnection CC in Clients)
+                        {
+                            CC.ShutDown();
+                        }
+                        Clients.Clear();
                     }
-                    Clients.Clear();
+                    listenSocket.Close();
+                    if (KeepSwimming)
+                    {
+                        FlexLog.WriteLine("Listening on port " + PortNumber + " failed: " + ex.Message, FlexLog.LogLevel.Critical, "CAHost");
+                        Thread.Sleep(1000);
+                    }
                 }
             }
         }
@@ -142,11 +154,14 @@ namespace CAControlComms
         public void ShutDown()
         {
             KeepSwimming = false;
-            foreach (CAClientConnection CC in Clients)
+            lock (Clients)
             {
-                CC.ShutDown();
+                foreach (CAClientConnection CC in Clients)
+                {
+                    CC.ShutDown();
+                }
+                Clients.Clear();
             }
-            Clients.Clear();
             //Also need to close the listen socket because it will contatin a deadlock on Accept().
             listenSocket.Close();
         }
@@ -161,7 +176,10 @@ namespace CAControlComms
         {
             //Construct a List of guys to remove because you can't remove guys from the list you are iterating through.
             List<CAClientConnection> theDead = new List<CAClientConnection>();
-            foreach (CAClientConnection CC in Clients)
+            CAClientConnection[] current;
+            lock (Clients)
+                current = Clients.ToArray();
+            foreach (CAClientConnection CC in current)
             {
                 if (!CC.Alive)
                 {
@@ -205,9 +223,12 @@ namespace CAControlComms
             }
             //Now that you can't add guys to the list and remove him in the foreach-loop
             //up above you can remove all the guys from the list.
-            foreach (CAClientConnection CC in theDead)
+            lock (Clients)
             {
-                Clients.Remove(CC);
+                foreach (CAClientConnection CC in theDead)
+                {
+                    Clients.Remove(CC);
+                }
             }
         }
 

@@ -384,6 +384,7 @@ namespace CAControlComms
                     minutes++;
                     if (minutes == iLogRollMinutes)
                     {
+                        minutes = 0;
                         // The new writer is opened before the old one is closed, so there is
                         // always a writer for logging calls that run during the switch.
                         StreamWriter swFileClose = swFile;
@@ -437,10 +438,9 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(LoggingVerbosity iLevel, string sSource)
         {
-            // broadcaster is invoked without a null check, so every WriteLine throws until at
-            // least one handler is subscribed. The event is raised at every level, before the
-            // level filter.
-            broadcaster.BeginInvoke("", iLevel, null, null);
+            // The event is raised at every level, before the level filter, when a handler is
+            // subscribed.
+            if (broadcaster != null) broadcaster.BeginInvoke("", iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -469,7 +469,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Boolean vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -498,7 +498,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Char vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -524,7 +524,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Char[] vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(new String(vOut), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(new String(vOut), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -551,7 +551,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Decimal vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -577,7 +577,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Double vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null); 
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null); 
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -603,7 +603,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Int32 vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -629,7 +629,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Int64 vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -655,7 +655,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Object vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -681,7 +681,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(Single vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -707,7 +707,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut, iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut, iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -735,7 +735,7 @@ namespace CAControlComms
         [CLSCompliant(false)]
         public static void WriteLine(UInt32 vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -762,7 +762,7 @@ namespace CAControlComms
         [CLSCompliant(false)]
         public static void WriteLine(UInt64 vOut, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(vOut.ToString(), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -790,7 +790,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, Object vOut2, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(String.Format(vOut, vOut2), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(String.Format(vOut, vOut2), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -800,9 +800,8 @@ namespace CAControlComms
                 if ((bSocket) && (sSocket.Connected))
                 {
 
-                    // Format overloads send only the format string, with a "LogOut," prefix and
-                    // without the arguments, while the console and file get the formatted text.
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    // Format overloads send the formatted text with a "LogOut," prefix.
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + String.Format(vOut, vOut2)));
                 }
                 if ((bFile) && (swFile != null))
                 {
@@ -822,7 +821,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, Object[] vOut2, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(String.Format(vOut, vOut2), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(String.Format(vOut, vOut2), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -831,7 +830,7 @@ namespace CAControlComms
                 }
                 if ((bSocket) && (sSocket.Connected))
                 {
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + String.Format(vOut, vOut2)));
                 }
                 if ((bFile) && (swFile != null))
                 {
@@ -861,7 +860,7 @@ namespace CAControlComms
                 nIndex++;
             }
 
-            broadcaster.BeginInvoke(str.ToString(), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(str.ToString(), iLevel, null, null);
 
             if (iLevel <= iLogLevel)
             {
@@ -871,9 +870,7 @@ namespace CAControlComms
                 }
                 if ((bSocket) && (sSocket.Connected))
                 {
-                    // Joining a char array to a string gives the array type name, not its
-                    // contents.
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + str.ToString()));
                 }
                 if ((bFile) && (swFile != null))
                 {
@@ -893,7 +890,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, Object vOut2, Object vOut3, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -902,7 +899,7 @@ namespace CAControlComms
                 }
                 if ((bSocket) && (sSocket.Connected))
                 {
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + String.Format(vOut, vOut2, vOut3)));
                 }
                 if ((bFile) && (swFile != null))
                 {
@@ -923,7 +920,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, Object vOut2, Object vOut3, Object vOut4, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3, vOut4), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3, vOut4), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -932,7 +929,7 @@ namespace CAControlComms
                 }
                 if ((bSocket) && (sSocket.Connected))
                 {
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + String.Format(vOut, vOut2, vOut3, vOut4)));
                 }
                 if ((bFile) && (swFile != null))
                 {
@@ -954,7 +951,7 @@ namespace CAControlComms
         /// <param name="sSource">Name of calling assembly</param>
         public static void WriteLine(String vOut, Object vOut2, Object vOut3, Object vOut4, Object vOut5, LoggingVerbosity iLevel, string sSource)
         {
-            broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3, vOut4, vOut5), iLevel, null, null);
+            if (broadcaster != null) broadcaster.BeginInvoke(String.Format(vOut, vOut2, vOut3, vOut4, vOut5), iLevel, null, null);
             if (iLevel <= iLogLevel)
             {
                 if (bConsole)
@@ -963,7 +960,7 @@ namespace CAControlComms
                 }
                 if ((bSocket) && (sSocket.Connected))
                 {
-                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + vOut));
+                    SendSocket(Encoding.ASCII.GetBytes("LogOut," + String.Format(vOut, vOut2, vOut3, vOut4, vOut5)));
                 }
                 if ((bFile) && (swFile != null))
                 {

@@ -1118,14 +1118,16 @@ namespace CAControlComms
 
 
         /// <summary>
-        /// Shared by both building constructors. It sets Operation and writes Operation, Machine
-        /// and Response in that order.
+        /// Shared by both building constructors. It sets Operation, Machine and Response and writes
+        /// them in that order.
         /// </summary>
         private void BuildMessage(OperationMode op,
             string machine,
             int resp)
         {
             Operation = op;
+            Machine = machine;
+            Response = resp;
 
             // Operation is assigned first, because the Operation element text is taken from the
             // property.

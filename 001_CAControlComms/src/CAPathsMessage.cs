@@ -171,14 +171,13 @@ namespace CAControlComms
             list = Doc.GetElementsByTagName("Paths");
             if (list.Count > 0) {
                 XmlNode pathsNode = list.Item(0);
-                // Every child of Paths must contain text; an empty child has no FirstChild, and
-                // the line below throws.
+                // An empty child of Paths is read back as an empty path.
                 list = pathsNode.ChildNodes;
                 if (list.Count > 0) {
                     paths = new string[list.Count];
                     for (int i = 0; i < paths.Length; i++) {
                         pathsNode = list.Item(i);
-                        paths[i]  = pathsNode.FirstChild.Value.ToString();
+                        paths[i]  = pathsNode.InnerText;
                     }
                 }
             }

@@ -69,10 +69,9 @@ namespace CAControlComms
         public string CurrencyDpi { get { return currencydpi; } }
         public bool CurrencyEnabled {
             get {
-                // Only the exact, case-sensitive text "ON" counts as enabled. If the element was
-                // missing from a received document the field is null and this line throws rather
-                // than returning false.
-                if ( !currencyenabled.Equals("ON")) {
+                // Only the exact, case-sensitive text "ON" counts as enabled; a missing element
+                // counts as not enabled.
+                if ( !"ON".Equals(currencyenabled)) {
                     return false;
                 }
                 return true;
@@ -86,8 +85,8 @@ namespace CAControlComms
         public string CheckDpi { get { return checkdpi; } }
         public bool CheckEnabled {
             get {
-                // Same rule as CurrencyEnabled: only "ON" counts, and a null field throws.
-                if ( !checkenabled.Equals("ON")) {
+                // Same rule as CurrencyEnabled: only "ON" counts.
+                if ( !"ON".Equals(checkenabled)) {
                     return false;
                 }
                 return true;
@@ -101,8 +100,8 @@ namespace CAControlComms
         public string TicketDpi { get { return ticketdpi; } }
         public bool TicketEnabled {
             get {
-                // Same rule as CurrencyEnabled: only "ON" counts, and a null field throws.
-                if ( !ticketenabled.Equals("ON")) {
+                // Same rule as CurrencyEnabled: only "ON" counts.
+                if ( !"ON".Equals(ticketenabled)) {
                     return false;
                 }
                 return true;
@@ -116,8 +115,8 @@ namespace CAControlComms
         public string GenericDpi { get { return genericdpi; } }
         public bool GenericEnabled {
             get {
-                // Same rule as CurrencyEnabled: only "ON" counts, and a null field throws.
-                if ( !genericenabled.Equals("ON")) {
+                // Same rule as CurrencyEnabled: only "ON" counts.
+                if ( !"ON".Equals(genericenabled)) {
                     return false;
                 }
                 return true;
@@ -126,8 +125,8 @@ namespace CAControlComms
 
         public bool SlipEnabled {
             get {
-                // Same rule as CurrencyEnabled: only "ON" counts, and a null field throws.
-                if ( !slipenabled.Equals("ON") ) {
+                // Same rule as CurrencyEnabled: only "ON" counts.
+                if ( !"ON".Equals(slipenabled) ) {
                     return false;
                 }
                 return true;
