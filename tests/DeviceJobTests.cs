@@ -98,6 +98,12 @@ namespace Tests
                     Assert.NotNull(app.Next<CountingStopped>());
                     Assert.NotNull(app.Next<CountValues>());
                     Assert.Equal("800", app.Next<DevCfg>().Speed);
+
+                    // a message cut short by the device's close ends the device
+                    device.Client.GetStream().Write(BitConverter.GetBytes(100), 0, 4);
+                    device.Write(new byte[10]);
+                    device.Client.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+                    Assert.Equal("DEV03", app.Next<DevDisconnected>(20000).Device);
                 }
             }
         }
@@ -128,7 +134,7 @@ namespace Tests
         public void FullQueuePausesTheDeviceAndDrainedQueueResumesIt()
         {
             var output = new BlockingCollection<string>();
-            using (var receiver = new ReceiverProcess("Queueing|QueueHWM|10", "Queueing|QueueLWM|2"))
+            using (var receiver = new ReceiverProcess("Queueing|QueueHWM|#10", "Queueing|QueueLWM|#2"))
             {
                 // Images large enough that the socket of an application that stops reading fills, and the queue behind it.
                 var device = StandIn(receiver, "DEV05", "127.0.0.1", 40, output, new byte[1 << 20]);

@@ -34,7 +34,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Sets "subkey of SOFTWARE\LanviTo\VELLENO|name|value" values in a registry folder, as the README does with csharp.
+        /// Sets "subkey of SOFTWARE\LanviTo\VELLENO|name|value" values in a registry folder, as the README does with csharp;
+        /// a value "#n" is set as the number n.
         /// </summary>
         public static void Seed(string registry, IEnumerable<string> settings)
         {
@@ -42,7 +43,8 @@ namespace Tests
             foreach (string setting in settings)
             {
                 string[] p = setting.Split('|');
-                script.Append("r.CreateSubKey(@\"SOFTWARE\\LanviTo\\VELLENO\\" + p[0] + "\").SetValue(\"" + p[1] + "\", \"" + p[2] + "\");");
+                string value = p[2].StartsWith("#") ? p[2].Substring(1) : "\"" + p[2] + "\""; // #n: a DWORD
+                script.Append("r.CreateSubKey(@\"SOFTWARE\\LanviTo\\VELLENO\\" + p[0] + "\").SetValue(\"" + p[1] + "\", " + value + ");");
             }
             Start("csharp", "-e \"" + script.Replace("\"", "\\\"") + "\"", registry, null).WaitForExit();
         }

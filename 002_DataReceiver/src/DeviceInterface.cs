@@ -145,6 +145,7 @@ namespace DataReceiver
                             BitConverter.GetBytes(nak.Length).CopyTo(wire_buffer, 0);
                             nak.CopyTo(wire_buffer, 4);
                             SocketRef.Send(wire_buffer);
+                            return false;
                         }
                         catch (Exception ex)
                         {
@@ -218,6 +219,7 @@ namespace DataReceiver
                                 bnak.CopyTo(reply, 4);
 
                                 SocketRef.Send(reply);
+                                return false;
                             }
                             //END INIT
                         }
@@ -332,7 +334,7 @@ namespace DataReceiver
             {
                 // Only connected sockets are closed, but the list is cleared for all of them. The
                 // writer and sender threads are stopped after the sockets.
-                foreach (Socket sock in dataSockets)
+                foreach (Socket sock in dataSockets.ToArray())
                 {
                     try
                     {
@@ -535,6 +537,8 @@ namespace DataReceiver
                                 // Receive may return fewer bytes than asked for, which is why the
                                 // body is read in a loop.
                                 int newbytes = SocketRef.Receive(readbuffer);
+                                if (newbytes == 0) // the peer closed before the whole body came
+                                    receiving = false;
                                 readbuffer.CopyTo(mess, mess_length);//append new bytes of the message
                                 mess_length += newbytes;
                             }

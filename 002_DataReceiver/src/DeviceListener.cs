@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 
 using CAControlComms;
@@ -192,6 +193,7 @@ namespace DataReceiver
                             ///* The listener will be trapped here waiting for some socket have activity */
                             ///* this spot is say Socket.Accept()...and waits for new connections         */
                             Socket.Select(newList, null, null, 1000000);
+                            Monitor.Enter(this); // the lists below are also changed by the sockets in waiting and the applications
 
                             /* real time info on the number of device listeners */
                             FlexLog.WriteLine("Device Count : " + devices.Count.ToString() + " : " + DateTime.Now.ToString(), FlexLog.LogLevel.ALWAYS, "Data Receiver");
@@ -279,6 +281,10 @@ namespace DataReceiver
                         {
                             FlexLog.WriteLine("General error in DeviceListenThread " + ex.Message, FlexLog.LogLevel.ERROR, "Data Receiver");
                         }
+                        finally
+                        {
+                            if (Monitor.IsEntered(this)) Monitor.Exit(this);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -297,6 +303,8 @@ namespace DataReceiver
         /* This is the main device receiving socket. */
         /* This should allow us to create a new device and start the socket listeners to receive data from */
         /* the Product */
+        // the device and application lists are changed by one thread at a time
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private bool siwNew_SeekExistance(SocketInWaiting siwSender, byte[] bytesIn)
         {
             
@@ -364,6 +372,8 @@ namespace DataReceiver
             return false;
         }
 
+        // the device and application lists are changed by one thread at a time
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private bool siwNew_SeekOwner(SocketInWaiting siwSender)
         {
             try
@@ -640,7 +650,7 @@ namespace DataReceiver
                                 ret.Append((di.Adaptor1.InBatch()) ? "In Batch\r" : "Not In Batch\r");
                                 ret.Append((di.Adaptor1.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
                                 ret.Append("Sockets:\r");
-                                foreach (Socket s in di.dataSockets)
+                                foreach (Socket s in di.dataSockets.ToArray())
                                 {
                                     ret.Append(s.RemoteEndPoint + ((s.Connected) ? ": Connected\r" : ": Not Connected\r"));
                                 }
@@ -917,6 +927,8 @@ namespace DataReceiver
             }
         }
 
+        // the device and application lists are changed by one thread at a time
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void host_ClientLost(CAClientConnection client)
         {
             FlexLog.WriteLine("Client disconnected: " + client, FlexLog.LogLevel.DEBUG, "Data Receiver");
@@ -1010,6 +1022,8 @@ namespace DataReceiver
             deviceNames.Remove(deviceName);
         }
 
+        // the device and application lists are changed by one thread at a time
+        [MethodImpl(MethodImplOptions.Synchronized)]
         CAMessage host_MessageReceived(CAClientConnection client, CAMessage msg)
         {
             switch (msg.Type)
@@ -1202,7 +1216,7 @@ namespace DataReceiver
                             ret.Append((di.Adaptor1.InBatch()) ? "In Batch\r" : "Not In Batch\r");
                             ret.Append((di.Adaptor1.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
                             ret.Append("Sockets:\r");
-                            foreach (Socket s in di.dataSockets)
+                            foreach (Socket s in di.dataSockets.ToArray())
                             {
                                 ret.Append(s.RemoteEndPoint + ((s.Connected) ? ": Connected\r" : ": Not Connected\r"));
                             }

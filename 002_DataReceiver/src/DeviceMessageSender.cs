@@ -29,7 +29,7 @@ namespace DataReceiver
         private SafeQueue<CAMessage> packages = new SafeQueue<CAMessage>();
         /// <summary>
         /// Counts only RawDocument entries, not every queued message, and is changed from both the
-        /// caller's thread and the send thread.
+        /// caller's thread and the send thread, under the queue's lock.
         /// </summary>
         private int queueLength = 0;
         private bool processingPaused = false;
@@ -66,9 +66,8 @@ namespace DataReceiver
             if (rk != null)
             {
                 uint tempUint;
-                // The cast expects a REG_SZ string. A value of any other registry type throws and
-                // aborts construction.
-                if (UInt32.TryParse((string) rk.GetValue("QueueHWM"), out tempUint))
+                // A REG_SZ string or a DWORD number is read.
+                if (UInt32.TryParse(Convert.ToString(rk.GetValue("QueueHWM")), out tempUint))
                 {
                     if (tempUint < 10)
                     {
@@ -83,7 +82,7 @@ namespace DataReceiver
                         QUEUE_HIGH_WM = tempUint;
                     }
                 }
-                if (UInt32.TryParse((string)rk.GetValue("QueueLWM"), out tempUint))
+                if (UInt32.TryParse(Convert.ToString(rk.GetValue("QueueLWM")), out tempUint))
                 {
                     if (tempUint > 1000)
                     {
@@ -146,22 +145,25 @@ namespace DataReceiver
                     // messages never trigger a pause.
                     if (msg is RawDocument)
                     {
-                        ++queueLength;
-                        FlexLog.WriteLine("Added image. Queue size: " + queueLength, FlexLog.LogLevel.Debug, sDeviceID);
-                        FlexLog.WriteComms("Added imaged to sending queue.   Sequence Number: " + ((RawDocument)msg).SequenceNumber);
-                        // The processingPaused flag ensures QueueFullEvent fires once per
-                        // crossing. With a high mark of 40, the 41st queued image raises it.
-                        if (!processingPaused && queueLength > QUEUE_HIGH_WM)
+                        lock (packages) // the send thread changes the count and the flag too
                         {
-                            if (QueueFullEvent != null)
+                            ++queueLength;
+                            FlexLog.WriteLine("Added image. Queue size: " + queueLength, FlexLog.LogLevel.Debug, sDeviceID);
+                            FlexLog.WriteComms("Added imaged to sending queue.   Sequence Number: " + ((RawDocument)msg).SequenceNumber);
+                            // The processingPaused flag ensures QueueFullEvent fires once per
+                            // crossing. With a high mark of 40, the 41st queued image raises it.
+                            if (!processingPaused && queueLength > QUEUE_HIGH_WM)
                             {
-                                QueueFullEvent();
+                                if (QueueFullEvent != null)
+                                {
+                                    QueueFullEvent();
+                                }
+                                // The flag is set after the event handler runs, so the handler sees
+                                // the state as not yet paused.
+                                processingPaused = true;
+                                FlexLog.WriteComms("Max Image queue size reached. Processing paused.");
+                                FlexLog.WriteLine("Max queue sized reached, sending pause message.", FlexLog.LogLevel.Debug, sDeviceID);
                             }
-                            // The flag is set after the event handler runs, so the handler sees
-                            // the state as not yet paused.
-                            processingPaused = true;
-                            FlexLog.WriteComms("Max Image queue size reached. Processing paused.");
-                            FlexLog.WriteLine("Max queue sized reached, sending pause message.", FlexLog.LogLevel.Debug, sDeviceID);
                         }
                     }
                     return;
@@ -189,21 +191,24 @@ namespace DataReceiver
                         newMessage = packages.Dequeue();
                         if (newMessage is RawDocument)
                         {
-                            // The count is decremented when the image is dequeued, before it is
-                            // processed. A failure while processing still frees its slot.
-                            --queueLength;
-                            FlexLog.WriteLine("Removed image. Queue size: " + queueLength, FlexLog.LogLevel.Debug, sDeviceID);
-                            // Resume fires once the count drops to the low mark. With marks 40 and
-                            // 8, that is when 8 images remain.
-                            if (processingPaused && queueLength <= QUEUE_LOW_WM)
+                            lock (packages)
                             {
-                                if (QueueEmptyEvent != null)
+                                // The count is decremented when the image is dequeued, before it is
+                                // processed. A failure while processing still frees its slot.
+                                --queueLength;
+                                FlexLog.WriteLine("Removed image. Queue size: " + queueLength, FlexLog.LogLevel.Debug, sDeviceID);
+                                // Resume fires once the count drops to the low mark. With marks 40 and
+                                // 8, that is when 8 images remain.
+                                if (processingPaused && queueLength <= QUEUE_LOW_WM)
                                 {
-                                    QueueEmptyEvent();
+                                    if (QueueEmptyEvent != null)
+                                    {
+                                        QueueEmptyEvent();
+                                    }
+                                    processingPaused = false;
+                                    FlexLog.WriteLine("Queue low water mark reached, sending resume message.", FlexLog.LogLevel.Debug, sDeviceID);
+                                    FlexLog.WriteComms("Queue low water mark reached, resuming processing.");
                                 }
-                                processingPaused = false;
-                                FlexLog.WriteLine("Queue low water mark reached, sending resume message.", FlexLog.LogLevel.Debug, sDeviceID);
-                                FlexLog.WriteComms("Queue low water mark reached, resuming processing.");
                             }
                         }
 

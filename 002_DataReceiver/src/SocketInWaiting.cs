@@ -180,7 +180,8 @@ namespace DataReceiver
                     int chunkSize = Math.Min(MessageInLength - TotalDataRead,
                         Math.Max(Math.Max(MySocket.Available, MySocket.ReceiveBufferSize), 1));
                     var auxBuffer = new byte[chunkSize];
-                    int iReceived = MySocket.Receive(auxBuffer);
+                    // only what has come is read, so a body that stops coming ends at the retry limit
+                    int iReceived = MySocket.Available > 0 ? MySocket.Receive(auxBuffer) : 0;
                     mainRec.Write(auxBuffer, 0, iReceived);
                     TotalDataRead += iReceived;
                     if (TotalDataRead == MessageInLength)
