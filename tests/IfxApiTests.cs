@@ -122,11 +122,15 @@ namespace Tests
                         for (int side = 0; side < 2; side++)
                             data.Write(AdapterTests.Packet(seq, side, 0, "USD", "20", "SN" + seq, "Note", image));
                     Assert.Null(api.Next<Document>(2000));
+                    // a stop held back for the documents is dropped when counting starts again
+                    foreach (string m in new[] { "COUNTINGSTARTED", "COUNTINGSTOPPED", "COUNTINGSTARTED" })
+                        Assert.Equal("ACK;", device.Control(m));
                     device.Send("CONTROL,VALDOC,,2;");
                     Assert.Equal(2u, api.Next<Document>().SequenceNumber);
                     Assert.Null(api.Next<Document>(1000));
                     device.Send("CONTROL,VALDOC,,1;");
                     Assert.Equal(1u, api.Next<Document>().SequenceNumber);
+                    Assert.Null(api.Next<CountingStopped>(1500));
                 }
             }
         }

@@ -197,7 +197,7 @@ namespace ApiDefs
         /// </summary>
         public void AddValSqnum(uint sqnum)
         {
-            if (valSqnumCount + 1 >= MAX_SEQLIST_SIZE)
+            if (valSqnumCount >= MAX_SEQLIST_SIZE)
             {
                 // Sequence number list is full
                 ExceptionHandler.Error("9B33", "Sequence number list is full");

@@ -964,9 +964,10 @@ namespace iFX_SimpleDocAPI
 				// Any incoming message pushes the pending stop back by restarting its half-second
 				// window, so a stop is reported only after the receiver has been quiet.
 				ScannerStopReset();
-				// rcvdResp is overwritten by every message, including async notifications, so a
-				// command reads whatever type arrived last before its wait ended.
-				rcvdResp = msg.Type;
+				// rcvdResp keeps the last reply to a command; async notifications leave it as it is.
+				if (msg.Type == CAMessageType.DevList || msg.Type == CAMessageType.AvailDevList || msg.Type == CAMessageType.DevConnected ||
+					msg.Type == CAMessageType.DevCfgEx || msg.Type == CAMessageType.Ack || msg.Type == CAMessageType.Nak)
+					rcvdResp = msg.Type;
 				switch (msg.Type)
 				{
 				    // Command / query response
@@ -1041,9 +1042,7 @@ namespace iFX_SimpleDocAPI
 				        break;
 
 		            default:
-                        // Unknown types set rcvdResp to zero, which makes a waiting command return
-                        // RcvrInvResp if it checks the type.
-                        rcvdResp = 0;	// Unidentified message
+                        // Unidentified messages are notifications the API does not pass on.
                         break;
 				}
 			}
@@ -1152,7 +1151,8 @@ namespace iFX_SimpleDocAPI
 				}
 			}
 
-            // All clear
+            // All clear, a stop deferred without a timer too
+			stopPending = false;
 			scannerStopTimestamp = 0;
 		}
 
