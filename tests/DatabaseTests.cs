@@ -62,8 +62,11 @@ namespace Tests
         public void DbFreeBatchEndsInOutputFileWithImages()
         {
             string root = UseDbFree("IMSXMLOUT");
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath").DeleteValue("DocumentReferencePath", false);
             VELLENODatabase db = DatabaseArbitrator.GetDatabaseConnection();
             Assert.Equal("IMSDBFree", db.GetType().Name);
+            // the reference path's default is stored for the next start
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath").GetValue("DocumentReferencePath"));
 
             Assert.True(db.FindDevice("DEV1"));
             long batch = db.SetBatchInfo("DEV1", 0, "7", "12/01/2026 10:00:00", "", "1", new[] { "A", "B" });
@@ -75,17 +78,29 @@ namespace Tests
                 Assert.True(front > 0 && back > 0);
                 db.InsertNote("USD", -1, front, back, sub, "SN" + seq, "20", seq, 0);
             }
+            // the same sequence number in a second sub-batch is a note of its own
+            long sub2 = db.SetSubBatchInfo("DEV1", batch, 0, "2", "12/01/2026 10:00:05", "", "1", new string[0]);
+            db.InsertNote("USD", 77, -1, -1, sub2, "SN9", "50", 1, 0);
             Assert.True(db.SetNoteValid(sub, 2, "SN2"));
             Assert.Equal(batch, db.FindBatch("DEV1", "7", "12/01/2026 10:00:00"));
             Assert.Equal(sub, db.FindSubBatch("DEV1", "1", batch));
             string interim = Path.Combine(root, "interim", "DEV1", batch + ".xml");
             Assert.True(File.Exists(interim));
 
+            // after a restart the batch is found again in its interim file and its ending is kept
+            VELLENODatabase again = DatabaseArbitrator.GetDatabaseConnection();
+            Assert.True(again.FindDevice("DEV1"));
+            Assert.Equal(batch, again.FindBatch("DEV1", "7", "12/01/2026 10:00:00"));
+            Assert.Equal(batch, again.SetBatchInfo("DEV1", batch, "7", "12/01/2026 10:00:00", "12/01/2026 10:09:00", "3", new string[0]));
+            Assert.NotEqual(0, again.SetSubBatchInfo("DEV1", batch, 0, "3", "12/01/2026 10:08:00", "", "0", new string[0]));
+            Assert.Contains("12/01/2026 10:08:00", File.ReadAllText(interim));
+            Assert.Contains("12/01/2026 10:09:00", File.ReadAllText(interim));
+
             db.BatchComplete();
             XDocument output = XDocument.Parse(WaitForFile(Path.Combine(root, "out", batch + ".xml")));
             var notes = output.Root.Elements("Notes").ToList();
-            Assert.Equal(new[] { "SN1", "SN2" }, notes.Select(n => (string)n.Element("SerialNumber")));
-            Assert.Equal(new[] { "0", "1" }, notes.Select(n => (string)n.Element("valid")));
+            Assert.Equal(new[] { "SN1", "SN2", "SN9" }, notes.Select(n => (string)n.Element("SerialNumber")));
+            Assert.Equal(new[] { "0", "1", "0" }, notes.Select(n => (string)n.Element("valid")));
             var images = output.Root.Elements("Images").Select(i => (string)i.Elements().Last()).ToList();
             Assert.Equal(4, images.Count);
             Assert.All(images, p => Assert.True(File.Exists(p.Replace('\\', '/')), p));

@@ -59,6 +59,17 @@ namespace Tests
             Assert.Throws<WebException>(() => db.FindBatch("DEV01", "7", "12/01/2026 10:00:00"));
             Assert.Null(db.GetConfigurationValue("Key"));
             Assert.False(db.SetConfigurationValue("Key", "value"));
+
+            // a service that answers with a fault (it cannot keep its store) is no success either
+            string folder = DatabaseTests.NewFolder();
+            var service = ReceiverProcess.Start("mono", "WebDbService.exe " + port + " " + folder, DatabaseTests.NewFolder(), null);
+            try
+            {
+                System.Threading.Thread.Sleep(1500);
+                Directory.Delete(folder, true);
+                Assert.False(db.SetConfigurationValue("Key", "value"));
+            }
+            finally { service.Kill(); }
         }
     }
 }

@@ -6,8 +6,8 @@ namespace VELLENODataBase
     class BatchData
     {
         /// <summary>
-        /// Stays null when the parameterless constructor is used, so every member that touches Data
-        /// then throws NullReferenceException.
+        /// Stays null when the parameterless constructor is used until LoadFromFile fills it, so
+        /// every other member that touches Data then throws NullReferenceException.
         /// </summary>
         DataSet Data;
 
@@ -177,10 +177,9 @@ namespace VELLENODataBase
                     Notes.Rows.Add(new object[] { NoteID, i64CurrentSubBatch, i64FrontImageID, i64RearImageID, SerialNumber, Denomination, Currency, SequenceNumber, 0 });
                     return NoteID;
                 }
-                // The match is on SequenceNumber alone, not on subbatch, so the same sequence
-                // number in two subbatches of one batch lands on the same row; only the first
-                // match is updated.
-                DataRow[] rows = Notes.Select("SequenceNumber = '" + SequenceNumber + "'");
+                // The match is on subbatch and SequenceNumber, so the same sequence number in two
+                // subbatches of one batch gives two rows; only the first match is updated.
+                DataRow[] rows = Notes.Select("SubbatchID = '" + i64CurrentSubBatch + "' and SequenceNumber = '" + SequenceNumber + "'");
                 if (rows.Length > 0)
                 {
                     // A stored FrontImageID of "-1" means the front side has not been filled yet,
@@ -236,7 +235,7 @@ namespace VELLENODataBase
                     Checks.Rows.Add(new object[] { CheckID, i64CurrentSubBatch, i64FrontImageID, i64RearImageID, MicrNumber, Currency, SequenceNumber, 0, amount, modified });
                     return CheckID;
                 }
-                DataRow[] rows = Checks.Select("SequenceNumber = '" + SequenceNumber + "'");
+                DataRow[] rows = Checks.Select("SubbatchID = '" + i64CurrentSubBatch + "' and SequenceNumber = '" + SequenceNumber + "'");
                 if (rows.Length > 0)
                 {
                     // Checks use "0", not "-1", as the empty-front marker, so callers must pass 0
@@ -284,7 +283,7 @@ namespace VELLENODataBase
                     Tickets.Rows.Add(new object[] { TicketID, i64CurrentSubBatch, i64FrontImageID, i64RearImageID, Barcode, SequenceNumber, 0 });
                     return TicketID;
                 }
-                DataRow[] rows = Tickets.Select("SequenceNumber = '" + SequenceNumber + "'");
+                DataRow[] rows = Tickets.Select("SubbatchID = '" + i64CurrentSubBatch + "' and SequenceNumber = '" + SequenceNumber + "'");
                 if (rows.Length > 0)
                 {
                     // Tickets also use "0" as the empty-front marker, as checks do.
@@ -400,7 +399,10 @@ namespace VELLENODataBase
         {
             // ReadXml merges the file into the existing DataSet, so loading into a batch that
             // already holds rows adds to them; tables read from the file are then found by name by
-            // the add methods instead of being created again.
+            // the add methods instead of being created again. A batch made without a name takes
+            // the file's.
+            if (Data == null)
+                Data = new DataSet();
             Data.ReadXml(FileName);
         }
     }

@@ -56,6 +56,7 @@ namespace VELLENODataBase
                     }
 
                     connectstring = (string)Key.GetValue("DatabaseConnection");
+                    Key.Close();
                     // Connect is called only when a connection string is set in the registry.
                     // IMSDBFree reports itself connected either way.
                     if (connectstring != null)

@@ -140,7 +140,7 @@ namespace VELLENODataBase
 
             // The batch is written out after every change so the interim file always holds the
             // batch so far.
-            SaveInProcFile();
+            SaveInProcFile(data);
             
             return data.BatchID;
 
@@ -177,7 +177,7 @@ namespace VELLENODataBase
                     data.SetSubBatchInfo(subbatchid, "SubBatchEndTime", SubBatchEndTime);
                     data.SetSubBatchInfo(subbatchid, "SubBatchDocumentCount", SubBatchDocumentCount);
 
-                    SaveInProcFile();
+                    SaveInProcFile(data);
                     return subbatchid;
                 }
                 return 0;
@@ -437,16 +437,20 @@ namespace VELLENODataBase
            
         }
 
-        private void SaveInProcFile()
+        /// <summary>
+        /// Writes the given batch, or the current one, to its interim file.
+        /// </summary>
+        private void SaveInProcFile(BatchData batch = null)
         {
-            
+            batch = batch ?? CurrentBatchData;
+
             // The folder is created on demand because FindDevice may have pointed InterimFilePath
             // at a device subfolder that does not exist yet.
             if (!Directory.Exists(InterimFilePath))
             {
                 Directory.CreateDirectory(InterimFilePath);
             }
-            CurrentBatchData.BatchDS.WriteXml(Path.Combine(InterimFilePath, CurrentBatchData.TempFile));
+            batch.BatchDS.WriteXml(Path.Combine(InterimFilePath, batch.TempFile));
 
         }
 
@@ -515,18 +519,23 @@ namespace VELLENODataBase
 
               // When impersonation is required, the folder is created under that account.
               // WriteImageFile impersonates again on its own for the image save.
-              if (!Directory.Exists(sFinalFilePath))
+              try
               {
-                  // The directory does not exist, create it
-                  FlexLog.WriteLine("Creating " + sFinalFilePath,FlexLog.LogLevel.DEBUG,DeviceID);
+                  if (!Directory.Exists(sFinalFilePath))
+                  {
+                      // The directory does not exist, create it
+                      FlexLog.WriteLine("Creating " + sFinalFilePath,FlexLog.LogLevel.DEBUG,DeviceID);
                 
-                  Directory.CreateDirectory(sFinalFilePath);
+                      Directory.CreateDirectory(sFinalFilePath);
+                  }
               }
-
-              // End impersonation
-              if (objUserImpersonation.ImpersonationRequired == true)
+              finally
               {
-                  objUserImpersonation.EndImpersonation();
+                  // End impersonation, also when the folder cannot be made
+                  if (objUserImpersonation.ImpersonationRequired == true)
+                  {
+                      objUserImpersonation.EndImpersonation();
+                  }
               }
 
               FlexLog.WriteLine("Writing file to disk",FlexLog.LogLevel.TRACE,DeviceID);
@@ -559,13 +568,15 @@ namespace VELLENODataBase
       private string WriteImageFile(MemoryStream ms, String sFinalFilePath,String filetype)
       {
           string sNewFinalFilePath = null;
+          Image img = null;
+          CaUserImpersonation objUserImpersonation = null;
           try
           {
               // Write the image to the disk
-              Image img = Image.FromStream(ms);
+              img = Image.FromStream(ms);
 
               // Create user impersonation object
-              CaUserImpersonation objUserImpersonation = new CaUserImpersonation();
+              objUserImpersonation = new CaUserImpersonation();
 
               // Impersonate the account if necessary
               if (objUserImpersonation.ImpersonationRequired == true)
@@ -627,10 +638,20 @@ namespace VELLENODataBase
           }
           catch (Exception e)
           {
+              // A failed save still ends the impersonation begun above
+              if (objUserImpersonation != null && objUserImpersonation.ImpersonationRequired == true)
+              {
+                  objUserImpersonation.EndImpersonation();
+              }
               FlexLog.WriteLine("Error writing to image file " + e.Message, 
                   FlexLog.LogLevel.FATAL,
                   "DBFREE");
               return null;
+          }
+          finally
+          {
+              if (img != null)
+                  img.Dispose();
           }
 
           return sNewFinalFilePath;

@@ -118,9 +118,11 @@ namespace VELLENODataBase
 
                     // Update check entry
                     str = "Update device set Lastbatch = '" + i64CurrentBatch + "', DeviceType = @DeviceType, "
-                    + "SignedOnDate = '" + SignedOn + "', SignedOffDate = '" + SignedOff + "' where DeviceID = @DeviceID";
+                    + "SignedOnDate = @SignedOn, SignedOffDate = @SignedOff where DeviceID = @DeviceID";
 
                     sqlComm = new SqlCommand(str, sqlConn);
+                    sqlComm.Parameters.AddWithValue("@SignedOn", SignedOn);
+                    sqlComm.Parameters.AddWithValue("@SignedOff", SignedOff);
                     sqlComm.Parameters.AddWithValue("@DeviceType", ParameterValue(DeviceType));
                     sqlComm.Parameters.AddWithValue("@DeviceID", ParameterValue(DeviceID));
                     sqlComm.ExecuteNonQuery();
@@ -914,6 +916,7 @@ namespace VELLENODataBase
 
         public override bool CorrectDenomination(long i64CurrentSubBatch, int DocumentNumber, string CurrencyCode, string Denomination)
         {
+            SqlDataReader rs = null;
             try
             {
                 // Find the Unknown mapping for the document
@@ -921,7 +924,7 @@ namespace VELLENODataBase
                         "from UnknownDocs where SubBatchID = " + i64CurrentSubBatch + " and DocumentNumber = " + DocumentNumber;
 
                 SqlCommand cmdNote = new SqlCommand(n, sqlConn);
-                SqlDataReader rs = cmdNote.ExecuteReader();
+                rs = cmdNote.ExecuteReader();
                 int iFrontOrdinal = rs.GetOrdinal("ImageID");
                 int iRearOrdinal = rs.GetOrdinal("BackImageID");
                 int iSubBatchOrdinal = rs.GetOrdinal("SubBatchID");
@@ -969,6 +972,9 @@ namespace VELLENODataBase
             }
             catch
             {
+                // a reader left open would block every later command on the shared connection
+                if (rs != null)
+                    rs.Close();
                 return false;
             }
         }
@@ -1091,14 +1097,20 @@ namespace VELLENODataBase
                     clsImpersonate.BeginImpersonation();
 
                 // Creates a folder there is no such folder 
-                if (!Directory.Exists(tempFinalFilePath))
+                try
                 {
-                    FlexLog.WriteLine("Creating " + tempFinalFilePath, FlexLog.LogLevel.FUNCTION, DeviceID);
-                    Directory.CreateDirectory(tempFinalFilePath);
+                    if (!Directory.Exists(tempFinalFilePath))
+                    {
+                        FlexLog.WriteLine("Creating " + tempFinalFilePath, FlexLog.LogLevel.FUNCTION, DeviceID);
+                        Directory.CreateDirectory(tempFinalFilePath);
+                    }
                 }
-
-                if (clsImpersonate.ImpersonationRequired)
-                    clsImpersonate.EndImpersonation();
+                finally
+                {
+                    // ended also when the folder cannot be made
+                    if (clsImpersonate.ImpersonationRequired)
+                        clsImpersonate.EndImpersonation();
+                }
 
                 FlexLog.WriteLine("Writing file to disk", FlexLog.LogLevel.STATUS, DeviceID);
 
@@ -1129,15 +1141,16 @@ namespace VELLENODataBase
         /// <returns>returns null if the operation fails, else returns the extension .jpg or ,tif </returns>
         private string WriteImageFile(MemoryStream ms, string sFinalFilePath, string filetype)
         {
-            Image img;
+            Image img = null;
             String sFinalFileExtension;
+            CaUserImpersonation clsImpersonate = null;
             try
             {
                 sFinalFileExtension = null;
                 img = Image.FromStream(ms);
 
                 // attempt to impersonate
-                CaUserImpersonation clsImpersonate = new CaUserImpersonation();
+                clsImpersonate = new CaUserImpersonation();
 
                 if (clsImpersonate.ImpersonationRequired)
                     clsImpersonate.BeginImpersonation();
@@ -1169,8 +1182,16 @@ namespace VELLENODataBase
             }
             catch (Exception e)
             {
+                // a failed save still ends the impersonation
+                if (clsImpersonate != null && clsImpersonate.ImpersonationRequired)
+                    clsImpersonate.EndImpersonation();
                 FlexLog.WriteLine("Error writing to image file " + e.Message, FlexLog.LogLevel.ERROR, "IMSMSSQL");
                 return null;
+            }
+            finally
+            {
+                if (img != null)
+                    img.Dispose();
             }
         }
 

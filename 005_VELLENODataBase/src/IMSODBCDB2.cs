@@ -137,7 +137,7 @@ namespace VELLENODataBase
                 // equality test on StartTime can match.
                 BatchStartTime = TransformDate(BatchStartTime);
                 
-                OdbcDataAdapter oda = new OdbcDataAdapter( "Select top 1 BatchID from Batch where DeviceID = ? and BatchNumber = ? and StartTime = ? order by BatchID desc", ODBCConn);
+                OdbcDataAdapter oda = new OdbcDataAdapter( "Select BatchID from Batch where DeviceID = ? and BatchNumber = ? and StartTime = ? order by BatchID desc fetch first 1 rows only", ODBCConn);
                 oda.SelectCommand.Parameters.Add("@DeviceID", DbType.AnsiString).Value = DeviceID;
                 oda.SelectCommand.Parameters.Add("@BatchNumber", DbType.AnsiString).Value = BatchNumber;
                 oda.SelectCommand.Parameters.Add("@StartTime", DbType.AnsiString).Value = BatchStartTime;
@@ -257,7 +257,7 @@ namespace VELLENODataBase
         {
             try
             {
-                OdbcDataAdapter oda = new OdbcDataAdapter("Select top 1 SubBatchID from SubBatch where DeviceID = ? and SubBatchNumber = ? and BatchID = '" + i64CurrentBatch + "' order by SubBatchID desc   ", ODBCConn);
+                OdbcDataAdapter oda = new OdbcDataAdapter("Select SubBatchID from SubBatch where DeviceID = ? and SubBatchNumber = ? and BatchID = '" + i64CurrentBatch + "' order by SubBatchID desc fetch first 1 rows only", ODBCConn);
                 oda.SelectCommand.Parameters.Add("@DeviceID", DbType.AnsiString).Value = DeviceID;
                 oda.SelectCommand.Parameters.Add("@SubBatchNumber", DbType.AnsiString).Value = SubBatchNumber;
 
@@ -412,7 +412,6 @@ namespace VELLENODataBase
                     else
                     {
                         InsertNoteCMD = new OdbcCommand("Select NoteID from Final table(insert into notes (Denomination, SerialNumber, ImageID, SubBatchID, CurrencyCode, DocumentNumber, Series, BackImageID) values (?, ?, ?, ?, ?, ?, ?, ?))", ODBCConn);
-                        InsertNoteCMD.Parameters.Add("@BackImageId", DbType.Int64).Value = i64RearImageID;
                     }
 
                     InsertNoteCMD.Parameters.Add("@Denomination", DbType.AnsiString).Value = Denomination;
@@ -422,6 +421,9 @@ namespace VELLENODataBase
                     InsertNoteCMD.Parameters.Add("@CurrencyCode", DbType.AnsiString).Value = Currency;
                     InsertNoteCMD.Parameters.Add("@DocumentNumber", DbType.Int32).Value = SequenceNumber;
                     InsertNoteCMD.Parameters.Add("@Series", DbType.Int32).Value = Series;
+                    // parameters are bound by position: the back image is the last column
+                    if (i64RearImageID != 0)
+                        InsertNoteCMD.Parameters.Add("@BackImageId", DbType.Int64).Value = i64RearImageID;
                     DataSet imageset = new DataSet();
                     OdbcDataReader reader = InsertNoteCMD.ExecuteReader();
                     reader.Read();
@@ -485,8 +487,7 @@ namespace VELLENODataBase
                     }
                     else
                     {
-                        InsertCheckCMD = new OdbcCommand("select CheckID from Final table(insert into Checks (Micr#, FrontImageID, BackImageID, SubBatchID, CurrencyCode, DocumentNumber) values (?, ?, ?, ?, ?, ?))", ODBCConn);
-                        InsertCheckCMD.Parameters.Add("@BackImageID", DbType.Int64).Value = i64RearImageID;
+                        InsertCheckCMD = new OdbcCommand("select CheckID from Final table(insert into Checks (Micr#, FrontImageID, SubBatchID, CurrencyCode, DocumentNumber, BackImageID) values (?, ?, ?, ?, ?, ?))", ODBCConn);
                     }
 
                     InsertCheckCMD.Parameters.Add("@Micr#", DbType.AnsiString).Value = MicrNumber;
@@ -494,6 +495,9 @@ namespace VELLENODataBase
                     InsertCheckCMD.Parameters.Add("@SubBatchID", DbType.Int64).Value = i64CurrentSubBatch;
                     InsertCheckCMD.Parameters.Add("@CurrencyCode", DbType.AnsiString).Value = Currency;
                     InsertCheckCMD.Parameters.Add("@DocumentNumber", DbType.Int32).Value = SequenceNumber;
+                    // parameters are bound by position: the back image is the last column
+                    if (i64RearImageID != 0)
+                        InsertCheckCMD.Parameters.Add("@BackImageID", DbType.Int64).Value = i64RearImageID;
 
                     DataSet imageset = new DataSet();
                     OdbcDataReader reader = InsertCheckCMD.ExecuteReader();
@@ -586,24 +590,24 @@ namespace VELLENODataBase
         {
             try
             {
-                OdbcCommand cmd = new OdbcCommand("update Notes set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'' SET @RecordCount = @@ROWCOUNT", ODBCConn);
+                OdbcCommand cmd = new OdbcCommand("update Notes set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
                 int affectedRows = cmd.ExecuteNonQuery();
 
                 if (0 == affectedRows)
                 {
-                    cmd = new OdbcCommand("update Checks set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'' SET @RecordCount = @@ROWCOUNT", ODBCConn);
+                    cmd = new OdbcCommand("update Checks set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
                     affectedRows = cmd.ExecuteNonQuery();
                 }
 
                 if (0 == affectedRows)
                 {
-                    cmd = new OdbcCommand("update Tickets set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'' SET @RecordCount = @@ROWCOUNT", ODBCConn);
+                    cmd = new OdbcCommand("update Tickets set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
                     affectedRows = cmd.ExecuteNonQuery();
                 }
 
                 if (0 == affectedRows)
                 {
-                    cmd = new OdbcCommand("update Documents set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'' SET @RecordCount = @@ROWCOUNT", ODBCConn);
+                    cmd = new OdbcCommand("update Documents set Valid = 1 where SubBatchID = '" + i64CurrentSubBatch + "' and DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
                     affectedRows = cmd.ExecuteNonQuery();
                 }
 
@@ -618,7 +622,7 @@ namespace VELLENODataBase
                   // a value.
                   if (serialNumber == null) SerialNo = "NONE"; else SerialNo = serialNumber;
                     
-                    cmd = new OdbcCommand("INSERT INTO [MissingDocuments] VALUES ('" + i64CurrentSubBatch + "', '" + DocumentNumber + "', ?)", ODBCConn);
+                    cmd = new OdbcCommand("INSERT INTO MissingDocuments VALUES ('" + i64CurrentSubBatch + "', '" + DocumentNumber + "', ?)", ODBCConn);
                     cmd.Parameters.Add("@SerialNumber", DbType.AnsiString).Value = SerialNo;
                     cmd.ExecuteNonQuery();
                 }
@@ -635,7 +639,7 @@ namespace VELLENODataBase
         {
             try
             {
-                OdbcCommand cmd = new OdbcCommand("SELECT [SerialNumber] FROM [Notes] WHERE [SubBatchID] = '" + i64CurrentSubBatch + "' AND [DocumentNumber] = '" + DocumentNumber + "'", ODBCConn);
+                OdbcCommand cmd = new OdbcCommand("SELECT SerialNumber FROM Notes WHERE SubBatchID = '" + i64CurrentSubBatch + "' AND DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
 
                 // ExecuteScalar returns null when no note matches. Null then differs from the new
                 // serial, and the update below runs against zero rows.
@@ -643,7 +647,7 @@ namespace VELLENODataBase
 
                 if (origSerialNumber != SerialNumber)
                 {
-                    OdbcCommand savecmd = new OdbcCommand("UPDATE [Notes] SET [SerialNumber] = ?, [OrgSerialNumber] = ? WHERE [SubBatchID] = '" + i64CurrentSubBatch + "' AND [DocumentNumber] = '" + DocumentNumber + "'", ODBCConn);
+                    OdbcCommand savecmd = new OdbcCommand("UPDATE Notes SET SerialNumber = ?, OrgSerialNumber = ? WHERE SubBatchID = '" + i64CurrentSubBatch + "' AND DocumentNumber = '" + DocumentNumber + "'", ODBCConn);
                     // The ?? fallbacks bind empty strings instead of null values.
                     savecmd.Parameters.Add("@SerialNumber", DbType.AnsiString).Value = SerialNumber ?? "";
                     savecmd.Parameters.Add("@OrgSerialNumber", DbType.AnsiString).Value = origSerialNumber ?? "";
@@ -843,7 +847,7 @@ namespace VELLENODataBase
 
         public override Int64 WriteCompleteImageRecord(Int32 height, Int32 width, MemoryStream ms, String filetype, String DeviceID, String BatchNumber, String SubBatchNumber, String FileName)
         {
-            String finalpath = "";
+            String finalpath = sDocumentStorageDirPath;
             try
             {
                 String urlpath = sDocumentReferencePath + DeviceID + "/" + BatchNumber + "/" + SubBatchNumber + "/";
@@ -864,14 +868,21 @@ namespace VELLENODataBase
                 if (user.ImpersonationRequired)
                     user.BeginImpersonation();
 
-                if (!System.IO.Directory.Exists(finalpath))
+                try
                 {
+                    if (!System.IO.Directory.Exists(finalpath))
+                    {
 
-                    FlexLog.WriteLine("Creating " + finalpath, FlexLog.LogLevel.INFO, DeviceID);
-                    System.IO.Directory.CreateDirectory(finalpath);
+                        FlexLog.WriteLine("Creating " + finalpath, FlexLog.LogLevel.INFO, DeviceID);
+                        System.IO.Directory.CreateDirectory(finalpath);
+                    }
                 }
-                if (user.ImpersonationRequired)
-                    user.EndImpersonation();
+                finally
+                {
+                    // ended also when the folder cannot be made
+                    if (user.ImpersonationRequired)
+                        user.EndImpersonation();
+                }
 
                 FlexLog.WriteLine("Writing file to disk", FlexLog.LogLevel.CREATION, DeviceID);
                 // The extension is chosen by the image format, so it is appended only after the
@@ -913,12 +924,14 @@ namespace VELLENODataBase
         private String WriteImageFile(MemoryStream ms, string sFinalFilePath, String filetype)
         {
             String extensionString = null;
+            Image myPicture = null;
+            CaUserImpersonation user = null;
 
             try
             {
-                Image myPicture = Image.FromStream(ms);
+                myPicture = Image.FromStream(ms);
                 
-                CaUserImpersonation user = new CaUserImpersonation();
+                user = new CaUserImpersonation();
 
                 if (user.ImpersonationRequired)
                     user.BeginImpersonation();
@@ -950,9 +963,17 @@ namespace VELLENODataBase
             catch (Exception e)
             {
                 // Every failure, including an unreadable stream, is logged and reported as null.
-                // Callers see this only as "no file written".
+                // Callers see this only as "no file written". A failed save still ends the
+                // impersonation.
+                if (user != null && user.ImpersonationRequired)
+                    user.EndImpersonation();
                 FlexLog.WriteLine("Error writing to image file " + e.Message, FlexLog.LogLevel.NONE, "IMSODBCDB2");
                 return null;
+            }
+            finally
+            {
+                if (myPicture != null)
+                    myPicture.Dispose();
             }
         }
     }

@@ -103,7 +103,7 @@ namespace VELLENODataBase
         {
             try
             {
-                RegistryKey rgkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath");
+                RegistryKey rgkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath", true);
                 // When the value is missing the default is used and then written back, so later
                 // reads find it stored; a missing key gives a null reference that the catch turns
                 // into false.
@@ -123,7 +123,7 @@ namespace VELLENODataBase
         {
             try
             {
-                RegistryKey rgkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath");
+                RegistryKey rgkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LanviTo\VELLENO\Inserter\StoragePath", true);
                 // The default reference path is built from this machine's name, so it differs per
                 // host when nothing is stored yet.
                 sDocumentReferencePath = (string)rgkey.GetValue("DocumentReferencePath", "http://" + System.Environment.MachineName + "/images/");
@@ -348,9 +348,9 @@ namespace VELLENODataBase
                 ipush.SetConfigurationValue(Parameter, Value);
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
-                return err.InnerException == null;
+                return false;
             }
         }
 
