@@ -100,6 +100,23 @@ namespace Tests
                 Assert.Equal(new[] { "EUR", "50", "MICR1", "Check" }, new[] { p.Currency, p.denomination, p.SnMCnTn, p.DocType });
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, p.TiffImage);
             }
+            // A document whose header announces three images is complete with the third.
+            byte[] header = new byte[16];
+            BitConverter.GetBytes(1).CopyTo(header, 0); BitConverter.GetBytes(16).CopyTo(header, 4);
+            BitConverter.GetBytes(42).CopyTo(header, 8); BitConverter.GetBytes(3).CopyTo(header, 12);
+            var parts = new List<LCSDataFileParsing>();
+            foreach (byte[] bytes in new[] { header, packet, packet, packet })
+            {
+                parts.Add(new LCSDataFileParsing());
+                parts.Last().LoadDataBytes(bytes);
+            }
+            var document = new iFXDocument(parts[0]);
+            document.AddPacket(parts[1]);
+            document.AddPacket(parts[2]);
+            Assert.False(document.IsDocumentComplete);
+            document.AddPacket(parts[3]);
+            Assert.True(document.IsDocumentComplete);
+
             string file = Path.Combine(DatabaseTests.NewFolder(), "packet.dat");
             File.WriteAllBytes(file, packet);
             Assert.True(new LCSDataFileParsing().LoadRawDataFile(file));
@@ -121,11 +138,13 @@ namespace Tests
             Assert.Equal("NAK,STARTBATCH," + (int)BatchRejection.ALREADYINBATCH + ";", run.Send("CONTROL,STARTBATCH,,12/01/2026 10:00:00,8;"));
             Assert.Equal("ACK;", run.Send("CONTROL,STARTSUB,,12/01/2026 10:00:01,7,1;"));
             Assert.Equal("NAK,STARTSUB,INSUBBATCH;", run.Send("CONTROL,STARTSUB,,12/01/2026 10:00:01,7,2;"));
+            // A forced sub-batch ends the open one and starts its own.
+            Assert.Equal("ACK;", run.Send("CONTROL,FORCESUB,,12/01/2026 10:00:05,7,2;"));
             Assert.Equal("NAK,ENDBATCH,INSUBBATCH;", run.Send("CONTROL,ENDBATCH,,12/01/2026 10:02:00,7,1;"));
             // A cancelled batch closes its open sub-batch, ends, and lets the next batch start.
             Assert.Equal("ACK;", run.Send("CONTROL,CANCELBATCH,,;"));
             Assert.False(run.Adapter.InBatch());
-            Assert.Equal(new[] { "EndSub", "EndBatch" }, run.Messages.Skip(2).Select(m => m.Type.ToString()));
+            Assert.Equal(new[] { "EndSub", "StartSub", "EndSub", "EndBatch" }, run.Messages.Skip(2).Select(m => m.Type.ToString()));
             Assert.Equal("ACK;", run.Send("CONTROL,STARTBATCH,,12/01/2026 11:00:00,8;"));
         }
     }

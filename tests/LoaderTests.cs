@@ -107,7 +107,8 @@ namespace Tests
         [Fact]
         public void DbmBatchFolderLoadsItsSlipAndCheques()
         {
-            string device = DbmFolder("150.00"), root;
+            // the slip's amount in the currency format of the cheques
+            string device = DbmFolder(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol + "1,150.00"), root;
             Assert.Equal(0, RunLoader("--dbm " + device, out root));
             XElement batch = XDocument.Load(Directory.GetFiles(Path.Combine(root, "interim", "DBM01"), "*.xml").Single()).Root;
             var checks = batch.Elements("Checks").ToList();

@@ -233,12 +233,11 @@ namespace VELLENODeviceAdapter
 
                 // Every image name goes through ResolveBatchFile, so a name that resolves outside
                 // the batch folder throws instead of opening that file.
-                BinaryReader imagefront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open));
-                BinaryReader imageback = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open));
-                byte[] imgDataFront = imagefront.ReadBytes((int)imagefront.BaseStream.Length);
-                byte[] imgDataBack = imageback.ReadBytes((int)imageback.BaseStream.Length);
-                imagefront.Close();
-                imageback.Close();
+                byte[] imgDataFront, imgDataBack;
+                using (BinaryReader imagefront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open)))
+                    imgDataFront = imagefront.ReadBytes((int)imagefront.BaseStream.Length);
+                using (BinaryReader imageback = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open)))
+                    imgDataBack = imageback.ReadBytes((int)imageback.BaseStream.Length);
 
                 MemoryStream streamFront = new MemoryStream();
                 MemoryStream streamBack = new MemoryStream();
@@ -258,10 +257,9 @@ namespace VELLENODeviceAdapter
                 // theirs unchanged.
                 nImageBackID = Database.WriteCompleteImageRecord(0, 0, streamBack, "JPEG", DeviceID, sBatchID, "1", "b" + sBackImageFile);
 
-                // The deposit slip is stored through InsertCheck like a check. Its amount is
-                // parsed without the Currency style the checks use, so a currency symbol or
-                // thousands separator here fails the batch.
-                Database.InsertCheck(sMICR, -1, nImageFrontID, nImageBackID, i64CurrentSubBatch, int.Parse(sBankRoutingNumber), "USD", float.Parse(sAmount2), bool.Parse(sModified));
+                // The deposit slip is stored through InsertCheck like a check, its amount parsed
+                // in the same currency format.
+                Database.InsertCheck(sMICR, -1, nImageFrontID, nImageBackID, i64CurrentSubBatch, int.Parse(sBankRoutingNumber), "USD", float.Parse(sAmount2, NumberStyles.Currency), bool.Parse(sModified));
 
                 // Sequence numbers are collected so that every note is marked valid only after all
                 // inserts have finished.
@@ -277,12 +275,10 @@ namespace VELLENODeviceAdapter
                     sFrontImageFile = row["FrontImageFile"].ToString();   // FrontImagePath
                     sBackImageFile = row["BackImageFile"].ToString();    // BackImagePath
 
-                    BinaryReader imageFront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open));
-                    BinaryReader imageBack = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open));
-                    imgDataFront = imageFront.ReadBytes((int)imageFront.BaseStream.Length);
-                    imgDataBack = imageBack.ReadBytes((int)imageBack.BaseStream.Length);
-                    imageFront.Close();
-                    imageBack.Close();
+                    using (BinaryReader imageFront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open)))
+                        imgDataFront = imageFront.ReadBytes((int)imageFront.BaseStream.Length);
+                    using (BinaryReader imageBack = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open)))
+                        imgDataBack = imageBack.ReadBytes((int)imageBack.BaseStream.Length);
 
                     streamFront = new MemoryStream();
                     streamBack = new MemoryStream();

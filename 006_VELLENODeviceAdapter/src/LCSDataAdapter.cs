@@ -911,6 +911,7 @@ namespace VELLENODeviceAdapter
 
                             // issue a endsub
                             HandleControlMessage("CONTROL,ENDSUB,,,,,-1");
+                            active = ActiveBatch.ActiveSubBatch;
                         }
                     }
 

@@ -92,9 +92,9 @@ namespace VELLENODeviceAdapter
                 // image count below can complete it.
                 if (this.ImagesExpected == this.ImagesReceived)
                     return true;
-                // Two stored images complete the document even when no header has set an expected
+                // Two stored images complete the document while no header has set an expected
                 // count.
-                if (this.Images.Count() >= 2)
+                if (this.ImagesExpected == -1 && this.Images.Count() >= 2)
                     return true;
 
                 return false;
