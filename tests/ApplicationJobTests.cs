@@ -174,6 +174,17 @@ namespace Tests
                 }
             }
             logLines.Stop();
+
+            // a status whose reply cannot be read is no status, and no exception
+            var dropping = new TcpListener(IPAddress.Loopback, 0);
+            dropping.Start();
+            var lost = new ServiceConnection("127.0.0.1", ((IPEndPoint)dropping.LocalEndpoint).Port);
+            Assert.True(lost.OpenConnection());
+            Socket peer = dropping.AcceptSocket();
+            var reset = System.Threading.Tasks.Task.Run(() => { peer.Receive(new byte[64]); peer.LingerState = new LingerOption(true, 0); peer.Close(); });
+            Assert.Null(lost.GetStatus());
+            reset.Wait();
+            dropping.Stop();
         }
 
         [Fact]

@@ -521,12 +521,8 @@ namespace VELLENOCommon
 						sSQL.Append("''");
 					}
 				}
-				// Drops the pair added after the last part; for a'b'c the three parts leave bNext
-				// true.
-				if(bNext)
-				{
-					sSQL.Remove(sSQL.Length - 2, 2);
-				}
+				// Drops the pair added after the last part.
+				sSQL.Remove(sSQL.Length - 2, 2);
 				return sSQL.ToString();
 			}//if
 			return "";
@@ -759,8 +755,8 @@ namespace VELLENOCommon
 						// May be stored as text or as a DWORD; ToString followed by int.Parse
 						// accepts both.
 						this.ImpersonationType = int.Parse(vellenoReg.GetValue("ImpersonationType", LOGON32_LOGON_NEW_CREDENTIALS).ToString());
-						vellenoReg.Close();
 					}
+					vellenoReg.Close();
 				}
 
 				if (impersonationRequired)

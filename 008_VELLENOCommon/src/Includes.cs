@@ -241,7 +241,8 @@ namespace VELLENOCommon
         {
             Connection.Send(ComposeMessageArray("Get Status"));
             string s = ReceiveMessage();
-            return s.Substring(s.IndexOf(',') + 1);
+            // null when no reply could be read
+            return s == null ? null : s.Substring(s.IndexOf(',') + 1);
 
         }
 
@@ -249,7 +250,7 @@ namespace VELLENOCommon
         {
             Connection.Send(ComposeMessageArray("Get Enhanced Status"));
             string s = ReceiveMessage();
-            return s.Substring(s.IndexOf(',') + 1);
+            return s == null ? null : s.Substring(s.IndexOf(',') + 1);
 
         }
     }
@@ -302,6 +303,8 @@ namespace VELLENOCommon
                             int iLength = 0;
                             byte[] bLength = System.BitConverter.GetBytes(iLength);
                             bytesRead = Connection.Receive(bLength, bLength.Length, System.Net.Sockets.SocketFlags.None);
+                            if (bytesRead == 0)
+                                break; // the client closed the connection
                             iLength = System.BitConverter.ToInt32(bLength, 0);
 
                             byte[] data = ReceiveBody(Connection, iLength);
@@ -541,7 +544,8 @@ namespace VELLENOCommon
             {
                 if (tFileSaver == null) // not already using.
                 {
-                    tFileSaver = new Thread(FileRollingThread);
+                    // a background thread: it does not keep the process from ending
+                    tFileSaver = new Thread(FileRollingThread) { IsBackground = true };
                     tFileSaver.Start();
                     Thread.Sleep(100);
                 }
