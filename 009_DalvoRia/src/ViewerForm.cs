@@ -298,6 +298,7 @@ namespace DalvoRia
                 if (apiRet != ApiResultCode.Success || devList.Length < 1 || devList[0] == "")
                 {
                     MessageBox.Show("Cannot get available iFX scanners.", "List Error");
+                    ifxApi.Dispose();
                     ifxApi = null;
                     return;
                 }
@@ -307,6 +308,7 @@ namespace DalvoRia
                 if (apiRet != ApiResultCode.Success)
                 {
                     MessageBox.Show("Cannot connect to iFX scanner.", "Connect Error");
+                    ifxApi.Dispose();
                     ifxApi = null;
                     return;
                 }
@@ -318,6 +320,7 @@ namespace DalvoRia
             else
             {
                 ifxApi.API_DisconnectDev(ifxName);
+                ifxApi.Dispose();
                 ifxApi = null;
                 ifxName = "";
                 btnConDis.Text = "Connect";
@@ -456,8 +459,8 @@ namespace DalvoRia
                 try
                 {
                     // The chosen extension is stripped and "_front.tif" and "_back.tif" are added,
-                    // so one name produces two files; a name with no dot throws and nothing is
-                    // saved.
+                    // so one name produces two files; a name with no dot throws, nothing is saved
+                    // and the error is shown.
                     string subName = sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('.'));
 
                     if (docBuf[rowNum].FrontImage != null)
@@ -469,7 +472,10 @@ namespace DalvoRia
                         System.IO.File.WriteAllBytes(subName + "_back.tif", docBuf[rowNum].BackImage);
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Cannot save the images: " + ex.Message, "Save Error");
+                }
             }
         }
     }
