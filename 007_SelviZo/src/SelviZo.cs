@@ -126,6 +126,7 @@ namespace SelviZo
                     
 
                     string path = keyVELLENORoot.GetValue("DBFreeOutputRoot", "c:\\Temp").ToString();
+                    keyVELLENORoot.Close();
                     path = Path.Combine(path, ds.DataSetName + ".xml");
                     ds.WriteXml (path);
                 }
