@@ -58,7 +58,9 @@ namespace VELLENOCommon
             {
                 int iLength = 0;
                 byte[] bLength = System.BitConverter.GetBytes(iLength);
-                int bytesRead = Connection.Receive(bLength, bLength.Length, System.Net.Sockets.SocketFlags.None);
+                // the four length bytes may come in several reads
+                for (int bytesRead = 0, n = 1; bytesRead < bLength.Length && n > 0; bytesRead += n)
+                    n = Connection.Receive(bLength, bytesRead, bLength.Length - bytesRead, System.Net.Sockets.SocketFlags.None);
                 iLength = System.BitConverter.ToInt32(bLength, 0);
 
                 byte[] data = ReceiveBody(Connection, iLength);
@@ -302,7 +304,10 @@ namespace VELLENOCommon
                         {
                             int iLength = 0;
                             byte[] bLength = System.BitConverter.GetBytes(iLength);
-                            bytesRead = Connection.Receive(bLength, bLength.Length, System.Net.Sockets.SocketFlags.None);
+                            // the four length bytes may come in several reads
+                            bytesRead = 0;
+                            for (int n = 1; bytesRead < bLength.Length && n > 0; bytesRead += n)
+                                n = Connection.Receive(bLength, bytesRead, bLength.Length - bytesRead, System.Net.Sockets.SocketFlags.None);
                             if (bytesRead == 0)
                                 break; // the client closed the connection
                             iLength = System.BitConverter.ToInt32(bLength, 0);
