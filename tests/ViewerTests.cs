@@ -13,10 +13,11 @@ namespace Tests
     /// </summary>
     public class ViewerTests
     {
-        static int ApiConnections()
+        /// <summary>The local ends of the established connections to the receiver's API port.</summary>
+        static string[] ApiConnections()
         {
             return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
-                .Count(c => c.State == TcpState.Established && c.RemoteEndPoint.Port == 5156);
+                .Where(c => c.State == TcpState.Established && c.RemoteEndPoint.Port == 5156).Select(c => c.LocalEndPoint.ToString()).ToArray();
         }
 
         [Fact]
@@ -33,17 +34,19 @@ namespace Tests
                 ui.Start();
                 Assert.True(shown.WaitOne(15000));
                 Button connect = (Button)viewer.Controls.Find("btnConDis", true).Single();
-                int before = ApiConnections();
+                string[] before = ApiConnections();
 
                 viewer.Invoke((MethodInvoker)connect.PerformClick);
                 Assert.Equal("Disconnect", connect.Text);
+                string[] viewers = ApiConnections().Except(before).ToArray();
+                Assert.NotEmpty(viewers);
                 Assert.Empty(app.Request<AvailDevList>(new ListAvailDev(OperationMode.Client)).DeviceList);
 
                 // Disconnect releases the device and closes the viewer's connection to the receiver
                 viewer.Invoke((MethodInvoker)connect.PerformClick);
                 Assert.Equal(new[] { "DEV07" }, app.Request<AvailDevList>(new ListAvailDev(OperationMode.Client)).DeviceList);
-                for (int i = 0; i < 50 && ApiConnections() > before; i++) Thread.Sleep(100);
-                Assert.Equal(before, ApiConnections());
+                for (int i = 0; i < 50 && ApiConnections().Intersect(viewers).Any(); i++) Thread.Sleep(100);
+                Assert.Empty(ApiConnections().Intersect(viewers));
                 viewer.Invoke((MethodInvoker)viewer.Close);
                 ui.Join(10000);
             }
