@@ -233,11 +233,8 @@ namespace VELLENODeviceAdapter
 
                 // Every image name goes through ResolveBatchFile, so a name that resolves outside
                 // the batch folder throws instead of opening that file.
-                byte[] imgDataFront, imgDataBack;
-                using (BinaryReader imagefront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open)))
-                    imgDataFront = imagefront.ReadBytes((int)imagefront.BaseStream.Length);
-                using (BinaryReader imageback = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open)))
-                    imgDataBack = imageback.ReadBytes((int)imageback.BaseStream.Length);
+                byte[] imgDataFront = File.ReadAllBytes(ResolveBatchFile(batchdir, sFrontImageFile));
+                byte[] imgDataBack = File.ReadAllBytes(ResolveBatchFile(batchdir, sBackImageFile));
 
                 MemoryStream streamFront = new MemoryStream();
                 MemoryStream streamBack = new MemoryStream();
@@ -275,10 +272,8 @@ namespace VELLENODeviceAdapter
                     sFrontImageFile = row["FrontImageFile"].ToString();   // FrontImagePath
                     sBackImageFile = row["BackImageFile"].ToString();    // BackImagePath
 
-                    using (BinaryReader imageFront = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sFrontImageFile), FileMode.Open)))
-                        imgDataFront = imageFront.ReadBytes((int)imageFront.BaseStream.Length);
-                    using (BinaryReader imageBack = new BinaryReader(File.Open(ResolveBatchFile(batchdir, sBackImageFile), FileMode.Open)))
-                        imgDataBack = imageBack.ReadBytes((int)imageBack.BaseStream.Length);
+                    imgDataFront = File.ReadAllBytes(ResolveBatchFile(batchdir, sFrontImageFile));
+                    imgDataBack = File.ReadAllBytes(ResolveBatchFile(batchdir, sBackImageFile));
 
                     streamFront = new MemoryStream();
                     streamBack = new MemoryStream();
