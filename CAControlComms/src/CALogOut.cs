@@ -416,19 +416,19 @@ namespace CAControlComms
             
             // Prefix written in front of each entry in the form source~~time~~, using the current
             // culture's date format.
-            String sBarfage = sSource + "~~" + System.DateTime.Now.ToString() +"~~";
+            String sPrefix = sSource + "~~" + System.DateTime.Now.ToString() +"~~";
 
             if (bConsole)
             {
-                Console.Write(sBarfage);
+                Console.Write(sPrefix);
             }
             if ((bSocket) && (sSocket.Connected))
             {
-                SendSocket(Encoding.ASCII.GetBytes(sBarfage));
+                SendSocket(Encoding.ASCII.GetBytes(sPrefix));
             }
             if ((bFile) && (swFile != null))
             {
-                swFile.Write(sBarfage);
+                swFile.Write(sPrefix);
             }
         }
         /// <summary>

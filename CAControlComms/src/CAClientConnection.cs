@@ -166,10 +166,10 @@ namespace CAControlComms
                 FlexLog.WriteComms("Sending: " + msg.Type);
                 String s = msg.Message;
                 Byte[] sBytes = System.Text.Encoding.UTF8.GetBytes(s);
-                byte[] closerbuff = System.BitConverter.GetBytes(sBytes.Length); //should be int32
-                byte[] sendBuffer = new byte[sBytes.Length + closerbuff.Length];
-                closerbuff.CopyTo(sendBuffer, 0);
-                sBytes.CopyTo(sendBuffer, closerbuff.Length);
+                byte[] lengthPrefix = System.BitConverter.GetBytes(sBytes.Length); //should be int32
+                byte[] sendBuffer = new byte[sBytes.Length + lengthPrefix.Length];
+                lengthPrefix.CopyTo(sendBuffer, 0);
+                sBytes.CopyTo(sendBuffer, lengthPrefix.Length);
 
                 MySocket.Send(sendBuffer);
             }

@@ -12,7 +12,7 @@ namespace CAControlComms
 
     //Server Side
     public delegate CAMessage CAClientConnectionMessageReceived(CAClientConnection client, CAMessage msg);
-    public delegate void CAConnectedClientLost(CAClientConnection CLient);
+    public delegate void CAConnectedClientLost(CAClientConnection client);
     public delegate void CAClientConnected(CAClientConnection Client);
     public delegate CAMessage CAClientMessageReceived(CAClientConnection client, CAMessage msg);
     //End Server Side

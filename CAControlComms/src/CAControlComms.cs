@@ -203,7 +203,7 @@ namespace CAControlComms
 		private string pocketNumber;
 		#endregion
 
-		#region Properites
+		#region Properties
 		public override CAMessageType Type
 		{ get{ return CAMessageType.PocketCancelled; }}
 		

@@ -130,11 +130,11 @@ namespace CAControlComms
         /// <summary>
         /// Fires when any connection dies.
         /// </summary>
-        void nc_ClientLost(CAClientConnection CLient)
+        void nc_ClientLost(CAClientConnection client)
         {
             if (ClientLost != null)
             {
-                ClientLost(CLient);
+                ClientLost(client);
             }
         }
 
@@ -194,7 +194,7 @@ namespace CAControlComms
                     if (msg.Type == CAMessageType.CALoggingMessage)
                     {
                         CALoggingMessage tmp = (CALoggingMessage)msg;
-                        if ((int)tmp.Verbosity <= (int)CC.Verbosity)
+                        if (tmp.Verbosity <= CC.Verbosity)
                         {
                             SendMessage = true;
                         }
@@ -206,7 +206,7 @@ namespace CAControlComms
                     else if (msg.Type == CAMessageType.CAErrorMessage)
                     {
                         CAErrorMessage tmp = (CAErrorMessage)msg;
-                        if ((int)tmp.ErrorLevel >= (int)CC.EWLevel)
+                        if (tmp.ErrorLevel >= CC.EWLevel)
                         {
                             SendMessage = true;
                         }

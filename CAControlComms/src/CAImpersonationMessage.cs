@@ -69,7 +69,7 @@ namespace CAControlComms
 
         public CAImpersonationMessage(OperationMode op,
                                       string ImpersonationReq,
-                                      string ImperosnationUserName,
+                                      string ImpersonationUserName,
                                       string ImpersonationPwrd,
                                       string ImpersonationDom
                                      )
@@ -77,7 +77,7 @@ namespace CAControlComms
             
             opmode = op;
             required = ImpersonationReq;
-            userName = ImperosnationUserName;
+            userName = ImpersonationUserName;
             password = ImpersonationPwrd;
             domain = ImpersonationDom;
             
@@ -126,19 +126,19 @@ namespace CAControlComms
         }
       public CAImpersonationMessage(OperationMode op,
                                    string ImpersonationReq,
-                                   string ImperosnationUserName,
+                                   string ImpersonationUserName,
                                    string ImpersonationPwrd,
                                    string ImpersonationDom,
-                                   string ImpersionationSecurityType
+                                   string ImpersonationSecurityType
                                   )
       {
 
           opmode = op;
           required = ImpersonationReq;
-          userName = ImperosnationUserName;
+          userName = ImpersonationUserName;
           password = ImpersonationPwrd;
           domain = ImpersonationDom;
-          type = ImpersionationSecurityType;
+          type = ImpersonationSecurityType;
 
           InitializeMessage();
           System.Xml.XmlElement root = Doc.CreateElement("CAImpersonationMessage");

@@ -265,8 +265,7 @@ namespace CAControlComms
             }
             else if(MySocket.Connected)
             {
-                Exception InvalidData = new Exception("Null message is not valid for sending!");
-                throw InvalidData;
+                throw new Exception("Null message is not valid for sending!");
 
             }
         }
@@ -304,12 +303,12 @@ namespace CAControlComms
 
                 // put input arguments in input array
                 if (time == 0 || interval == 0) // enable disable keep-alive
-                    input[0] = (ulong)0UL; // off
+                    input[0] = 0UL; // off
                 else
-                    input[0] = (ulong)1UL; // on
+                    input[0] = 1UL; // on
 
-                input[1] = (ulong)time; // time in milliseconds
-                input[2] = (ulong)interval; // interval in milliseconds
+                input[1] = time; // time in milliseconds
+                input[2] = interval; // interval in milliseconds
 
                 // copy array to byte[]
                 for (int i = 0; i < input.Length; i++)
