@@ -26,9 +26,9 @@ namespace DataReceiver
             get { return applicationListener; }
             set 
             {
-                // Sender1 exists only after StartCommandSocket has created an adapter, so setting
+                // Sender exists only after StartCommandSocket has created an adapter, so setting
                 // this earlier throws a NullReferenceException.
-                Sender1.ApplicationListener = value;
+                Sender.ApplicationListener = value;
                 applicationListener = value;
             }
         }
@@ -37,19 +37,19 @@ namespace DataReceiver
         public Socket ControlSocket;
         public event DeviceExists Exists;
         public List<Socket> dataSockets = new List<Socket>();
-        public DeviceDataAdapter Adaptor1 = null;
+        public DeviceDataAdapter Adaptor = null;
         
         /// <summary>
-        /// Writer1 is created together with the adapter. Reading this before then throws.
+        /// Writer is created together with the adapter. Reading this before then throws.
         /// </summary>
         public int FilesBacklogged
-        { get { return Writer1.FilesBacklogged; } }
+        { get { return Writer.FilesBacklogged; } }
 
 
         private string dataDeviceID = "";
         private bool writeData = true;
-        private DeviceDataWriter Writer1;
-        private DeviceMessageSender Sender1;
+        private DeviceDataWriter Writer;
+        private DeviceMessageSender Sender;
        
         public DeviceInterface()
         {
@@ -82,8 +82,8 @@ namespace DataReceiver
                 // Failures reading the remote address or querying the adapter are logged and
                 // reported as no match.
                 IPAddress remote_addr = ((IPEndPoint)SocketRef.RemoteEndPoint).Address;
-                FlexLog.WriteLine("ContainsIPAddress checking Adaptor1.IsMe", FlexLog.LogLevel.Verbose, "Data Receiver");
-                if (Adaptor1.IsMe(remote_addr))
+                FlexLog.WriteLine("ContainsIPAddress checking Adaptor.IsMe", FlexLog.LogLevel.Verbose, "Data Receiver");
+                if (Adaptor.IsMe(remote_addr))
                 {
                     return true;
                 }
@@ -112,13 +112,13 @@ namespace DataReceiver
 
         public bool DeviceInBatch()
         {
-            if (Adaptor1 == null) return false;
-            return Adaptor1.InBatch();
+            if (Adaptor == null) return false;
+            return Adaptor.InBatch();
         }
         public bool DeviceInSubBatch()
         {
-            if (Adaptor1 == null) return false;
-            return Adaptor1.InSubBatch();
+            if (Adaptor == null) return false;
+            return Adaptor.InSubBatch();
         }
 
         public bool StartCommandSocket(Socket SocketRef, byte[] InitializationMessage) 
@@ -127,12 +127,12 @@ namespace DataReceiver
             {
                 // The adapter, writer and sender are created only for the first socket of a
                 // device. Later calls only register the socket and start its receiver thread.
-                if (Adaptor1 == null)
+                if (Adaptor == null)
                 {
                     FlexLog.WriteLine("creating the DeviceDataAdapter "+ Encoding.UTF8.GetString(InitializationMessage), FlexLog.LogLevel.Info, "Data Receiver");
                     DeviceArbitrator arb = new DeviceArbitrator();
-                    Adaptor1 = arb.GetDeviceClass(InitializationMessage);
-                    if (Adaptor1 == null)
+                    Adaptor = arb.GetDeviceClass(InitializationMessage);
+                    if (Adaptor == null)
                     {
                         try
                         {
@@ -160,14 +160,14 @@ namespace DataReceiver
                         {
                             FlexLog.WriteLine("INITIALIZING DeviceDataAdapter", FlexLog.LogLevel.Info, "Data Receiver");
                             IPAddress remote_addr = ((IPEndPoint)SocketRef.RemoteEndPoint).Address;
-                            Adaptor1.SetBaseIPAddress(remote_addr);
-                            Adaptor1.WriteDataToDisk += new WriteDataEvent(WriteData);
-                            Adaptor1.DeleteDataFromDisk += new DeleteDataEvent(DeleteData);
-                            Adaptor1.ApplicationMessageEvent += new ApplicationMessage(SendAppMessage);
-                            Adaptor1.BatchStartEvent += new BatchStartHandler(Adaptor1_BatchStartEvent);
+                            Adaptor.SetBaseIPAddress(remote_addr);
+                            Adaptor.WriteDataToDisk += new WriteDataEvent(WriteData);
+                            Adaptor.DeleteDataFromDisk += new DeleteDataEvent(DeleteData);
+                            Adaptor.ApplicationMessageEvent += new ApplicationMessage(SendAppMessage);
+                            Adaptor.BatchStartEvent += new BatchStartHandler(Adaptor_BatchStartEvent);
                             // dataDeviceID stays empty until this point, so log lines written
                             // earlier have no device prefix.
-                            dataDeviceID = Adaptor1.GetDeviceName();
+                            dataDeviceID = Adaptor.GetDeviceName();
                         }
                         catch (Exception ex)
                         {
@@ -178,16 +178,16 @@ namespace DataReceiver
                         FlexLog.WriteLine("creatING the DeviceDataWriter", FlexLog.LogLevel.Verbose, "Data Receiver");
                         // The writer is created only after the device name is known because it
                         // takes that name.
-                        Writer1 = new DeviceDataWriter(dataDeviceID);
-                        Sender1 = new DeviceMessageSender( Adaptor1);
+                        Writer = new DeviceDataWriter(dataDeviceID);
+                        Sender = new DeviceMessageSender( Adaptor);
                        
-                        Writer1.WriterDone += new DoneMessage(DoneWriting);
-                        Sender1.QueueFullEvent += new DeviceMessageSender.EventHandler(Sender1_QueueFullEvent);
-                        Sender1.QueueEmptyEvent += new DeviceMessageSender.EventHandler(Sender1_QueueEmptyEvent);
+                        Writer.WriterDone += new DoneMessage(DoneWriting);
+                        Sender.QueueFullEvent += new DeviceMessageSender.EventHandler(Sender_QueueFullEvent);
+                        Sender.QueueEmptyEvent += new DeviceMessageSender.EventHandler(Sender_QueueEmptyEvent);
                         try
                         {
                             //START INIT
-                            byte[] reply = Adaptor1.ProcessMessage(InitializationMessage);
+                            byte[] reply = Adaptor.ProcessMessage(InitializationMessage);
                             // The init reply is sent only when the adapter produced one and no
                             // other device with the same name is registered through Exists.
                             // Otherwise a framed NAK names whichever of the two conditions failed.
@@ -270,13 +270,13 @@ namespace DataReceiver
             {
                 // The ping reply is read only to consume header-length bytes. Its content is not
                 // checked, and a zero-length read ends the wait without rejecting the socket.
-                byte[] datapair = new byte[Adaptor1.GetSocketMessageHeaderLength()];
+                byte[] pingReply = new byte[Adaptor.GetSocketMessageHeaderLength()];
                 IPAddress remote = ((IPEndPoint)SocketRef.RemoteEndPoint).Address;
                 FlexLog.WriteLine("Starting Device Data Socket : " + remote.ToString(), FlexLog.LogLevel.Info, "Data Receiver");
                 FlexLog.WriteLine(dataDeviceID + ": sending PING, waiting PING", FlexLog.LogLevel.Info, "Data Receiver");
                 try 
                 {
-                    SocketRef.Send(Adaptor1.SocketMsgPing());
+                    SocketRef.Send(Adaptor.SocketMsgPing());
                 }
                 catch(Exception ex)
                 {
@@ -285,13 +285,13 @@ namespace DataReceiver
                 }
                 int cnt = 0;
                 string remote_end_point = "(Addr: " + ((IPEndPoint)SocketRef.RemoteEndPoint).Address.ToString() + ", Port: " + ((IPEndPoint)SocketRef.RemoteEndPoint).Port.ToString() + ")";
-                while (cnt < datapair.Length)
+                while (cnt < pingReply.Length)
                 {
                     if (cnt > 0)
                     {
                        FlexLog.WriteLine(dataDeviceID + remote_end_point + " DSP ping receive partial Data read!", FlexLog.LogLevel.Error, dataDeviceID  );
                     }
-                    int read = SocketRef.Receive(datapair,cnt, datapair.Length-cnt,SocketFlags.None);
+                    int read = SocketRef.Receive(pingReply,cnt, pingReply.Length-cnt,SocketFlags.None);
                     if (read == 0)
                     {
                         FlexLog.WriteLine(dataDeviceID + remote_end_point + " DSP Ping receive 0 length read!", FlexLog.LogLevel.Error, dataDeviceID );
@@ -352,13 +352,13 @@ namespace DataReceiver
                 }
                 dataSockets.Clear();
             }
-            if (Writer1 != null)
+            if (Writer != null)
             {
-                Writer1.StopWriterThread();
+                Writer.StopWriterThread();
             }
-            if (Sender1 != null)
+            if (Sender != null)
             {
-                Sender1.StopWriterThread();
+                Sender.StopWriterThread();
             }
         }
 
@@ -367,13 +367,13 @@ namespace DataReceiver
         /// The thread ends on a closed peer, an incomplete or out-of-range length, or any read
         /// failure, then runs the cleanup below.
         /// </summary>
-        private void ReceiverThread(Object SocketReff)
+        private void ReceiverThread(Object SocketObject)
         {
             bool receiving = true;
 
             try
             {
-                Socket SocketRef = (Socket)SocketReff;
+                Socket SocketRef = (Socket)SocketObject;
                 // Turning off Nagle batching sends small acknowledgements at once instead of
                 // holding them back.
                 SocketRef.NoDelay = true;
@@ -430,7 +430,7 @@ namespace DataReceiver
                                 // little-endian on Windows x86/x64. For example, the bytes 0A 00
                                 // 00 00 give 10.
                                 packetSize = BitConverter.ToInt32(packetlength, 0);
-                                int my_index = Adaptor1.IPIndex(((IPEndPoint)SocketRef.RemoteEndPoint).Address);
+                                int my_index = Adaptor.IPIndex(((IPEndPoint)SocketRef.RemoteEndPoint).Address);
                                 FlexLog.WriteLine(dataDeviceID + ": packet size : " + packetSize.ToString() + " : on socket index : " + my_index, FlexLog.LogLevel.Debug, "Data Receiver");
 
                                 // A positive index from IPIndex, or a leading value under 5, means
@@ -440,7 +440,7 @@ namespace DataReceiver
                                 // body follows. Negative values also take this branch.
                                 if ((my_index > 0) || (packetSize < 5)) // read entire command
                                 {
-                                    int socket_header_length = Adaptor1.GetSocketMessageHeaderLength();
+                                    int socket_header_length = Adaptor.GetSocketMessageHeaderLength();
                                     // Only the part of the header after the 4 bytes already read
                                     // is fetched here. A 16 byte header would need 12 more bytes.
                                     byte[] partpack = new byte[socket_header_length - 4];
@@ -469,7 +469,7 @@ namespace DataReceiver
                                         // can read its length field from it.
                                         Array.ConstrainedCopy(packetlength, 0, packet, 0, 4);
                                         Array.ConstrainedCopy(partpack, 0, packet, 4, partpack.Length);
-                                        packetSize = Adaptor1.GetMessageLengthFromSocketHeader(packet);
+                                        packetSize = Adaptor.GetMessageLengthFromSocketHeader(packet);
                                         FlexLog.WriteLine("Packet size is " + packetSize, FlexLog.LogLevel.Verbose, "Device Interface");
 
                                         // The header has already been copied into mess and counted
@@ -558,7 +558,7 @@ namespace DataReceiver
 
                             try
                             {
-                                reply = Adaptor1.ProcessMessage(mess);
+                                reply = Adaptor.ProcessMessage(mess);
                                 if (reply != null)
                                 {
                                     try
@@ -611,7 +611,7 @@ namespace DataReceiver
                         // ends, not when a data socket drops.
                         if (ControlSocket == SocketRef)
                         {
-                            Adaptor1.WriteShutDownInfo();
+                            Adaptor.WriteShutDownInfo();
                         }
                     }
                     catch
@@ -653,13 +653,13 @@ namespace DataReceiver
             // batch data goes only to the client application.
             if (writeData)
             {
-                Writer1.WriteBatchData(DataFilePath, DataBytes);
+                Writer.WriteBatchData(DataFilePath, DataBytes);
             }
             else
             {
                 if (DataFilePath.Contains(".xml"))
                 {
-                    Writer1.WriteBatchData(DataFilePath, DataBytes);
+                    Writer.WriteBatchData(DataFilePath, DataBytes);
                 }
             }
         }
@@ -669,15 +669,15 @@ namespace DataReceiver
             // above.
             if (!writeData)
             {
-                Writer1.DeleteBatchData(DataFilePath);
+                Writer.DeleteBatchData(DataFilePath);
             }
         }
         private void SendAppMessage(CAMessage msg)
         {
-            Sender1.SendApplicationMessage(msg);
+            Sender.SendApplicationMessage(msg);
         }
 
-        private BatchRejection Adaptor1_BatchStartEvent()
+        private BatchRejection Adaptor_BatchStartEvent()
         {
             Licensing lic = new Licensing();
             // The licence is checked first and applies only when data is written to disk. The
@@ -690,7 +690,7 @@ namespace DataReceiver
 
         private void DoneWriting()
         {
-            byte[] ImageSave = Adaptor1.GetImageAck();
+            byte[] ImageSave = Adaptor.GetImageAck();
             if (ImageSave != null)
             {
                 try
@@ -741,11 +741,11 @@ namespace DataReceiver
         /// Flow control: when the sender's queue fills, the device is told to pause over the
         /// control socket, and it is told to resume once the queue empties.
         /// </summary>
-        void Sender1_QueueFullEvent()
+        void Sender_QueueFullEvent()
         {
             PauseProcessing();
         }
-        void Sender1_QueueEmptyEvent()
+        void Sender_QueueEmptyEvent()
         {
             ResumeProcessing();
         }

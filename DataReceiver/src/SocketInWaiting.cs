@@ -27,10 +27,10 @@ namespace DataReceiver
             }
         }
 
-        public delegate bool SeekingExistance(SocketInWaiting which,byte[] MessageReceived);
+        public delegate bool SeekingExistence(SocketInWaiting which,byte[] MessageReceived);
         public delegate bool SeekingOwner(SocketInWaiting which);
 
-        public event SeekingExistance SeekExistance;
+        public event SeekingExistence SeekExistence;
         public event SeekingOwner SeekOwner;
 
         /// <summary>
@@ -125,15 +125,15 @@ namespace DataReceiver
                             // loop.
                             byte[] auxByteMessage = ConsumeCurrentMessage(iMessageLength);
                             FlexLog.WriteLine("Socket in Waiting received " + Encoding.UTF8.GetString(auxByteMessage) + " " + ((IPEndPoint)MySocket.RemoteEndPoint).Address, FlexLog.LogLevel.Info, "Socket In Waiting");
-                            // Only payloads starting with "CONTROL" are passed to SeekExistance.
+                            // Only payloads starting with "CONTROL" are passed to SeekExistence.
                             // Anything else is read, logged and discarded.
                             if (MessageReceived(auxByteMessage))
                             {
-                                if (SeekExistance != null)
+                                if (SeekExistence != null)
                                 {
                                     // A true result means a listener accepted this connection, so
                                     // the waiting loop ends.
-                                    if (SeekExistance(this, auxByteMessage))
+                                    if (SeekExistence(this, auxByteMessage))
                                     {
                                         this.bContinueReceive = false;
                                     }
@@ -141,7 +141,7 @@ namespace DataReceiver
                                 }
                                 else
                                 {
-                                    FlexLog.WriteLine("SeekExistance was not wired up", FlexLog.LogLevel.Err, "Socket In Waiting");
+                                    FlexLog.WriteLine("SeekExistence was not wired up", FlexLog.LogLevel.Err, "Socket In Waiting");
                                     bContinueReceive = false;
                                 }
                             }

@@ -24,7 +24,7 @@ namespace DataReceiver
 
         private CAControlComms.CAHost host;
 
-        private bool pflag;
+        private bool paused;
 
         ArrayList listenList = new ArrayList();
         private List<DeviceInterface>   devices                 = new List<DeviceInterface>();
@@ -206,7 +206,7 @@ namespace DataReceiver
                                 {
                                     if (dev.DeviceConnectionLost())
                                     {
-                                        dev.Adaptor1.WriteShutDownInfo();
+                                        dev.Adaptor.WriteShutDownInfo();
                                         FlexLog.WriteLine("Dead device found, removing " + dev.DeviceName(), FlexLog.LogLevel.DEBUG, "Data Receiver");
                                         deviceDisconnect(dev.DeviceName());
                                         devices.Remove(dev);
@@ -266,7 +266,7 @@ namespace DataReceiver
                                     }
 
                                     siwNew.SeekOwner += siwNew_SeekOwner;
-                                    siwNew.SeekExistance += siwNew_SeekExistance;
+                                    siwNew.SeekExistence += siwNew_SeekExistence;
 
                                     if (siwNew.Active)
                                     {
@@ -305,7 +305,7 @@ namespace DataReceiver
         /* the Product */
         // the device and application lists are changed by one thread at a time
         [MethodImpl(MethodImplOptions.Synchronized)]
-        private bool siwNew_SeekExistance(SocketInWaiting siwSender, byte[] bytesIn)
+        private bool siwNew_SeekExistence(SocketInWaiting siwSender, byte[] bytesIn)
         {
             
             try
@@ -354,7 +354,7 @@ namespace DataReceiver
             }
             catch (Exception ex)
             {
-                FlexLog.WriteLine("SeekExistance exception " + ex.Message, FlexLog.LogLevel.ERROR, "Data Receiver");
+                FlexLog.WriteLine("SeekExistence exception " + ex.Message, FlexLog.LogLevel.ERROR, "Data Receiver");
                 return false;
             }
         }
@@ -514,7 +514,7 @@ namespace DataReceiver
                                         if (name.Contains("StoragePath"))
                                         {
 
-                                            builder.Append("," + (string)paths.GetValue(name));
+                                            builder.Append("," + paths.GetValue(name));
                                         }
                                     }
                                     ret_path = builder.ToString();
@@ -566,7 +566,7 @@ namespace DataReceiver
                     case "Pause Activity":
                         try
                         {
-                            pflag = true;
+                            paused = true;
                             return "ACK";
                         }
                         catch
@@ -576,7 +576,7 @@ namespace DataReceiver
                     case "Resume Activity":
                         try
                         {
-                            pflag = false;
+                            paused = false;
                             return "ACK";
                         }
                         catch
@@ -646,9 +646,9 @@ namespace DataReceiver
                         {
                             try
                             {
-                                ret.Append(di.Adaptor1.GetDeviceName() + "\r");
-                                ret.Append((di.Adaptor1.InBatch()) ? "In Batch\r" : "Not In Batch\r");
-                                ret.Append((di.Adaptor1.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
+                                ret.Append(di.Adaptor.GetDeviceName() + "\r");
+                                ret.Append((di.Adaptor.InBatch()) ? "In Batch\r" : "Not In Batch\r");
+                                ret.Append((di.Adaptor.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
                                 ret.Append("Sockets:\r");
                                 foreach (Socket s in di.dataSockets.ToArray())
                                 {
@@ -1078,28 +1078,28 @@ namespace DataReceiver
                     if(((CAReceiverStatusMessage)msg).Operation == OperationMode.REQUEST){
                         if (((CAReceiverStatusMessage)msg).ServiceStatus.Equals("Pause"))
                         {
-                            if (pflag == true)
+                            if (paused == true)
                             {
                                 return null;
                             }
-                            pflag = true;
+                            paused = true;
                             CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
                             host.Broadcast(fml);
                         }
 
                         if (((CAReceiverStatusMessage)msg).ServiceStatus.Equals("Resume"))
                         {
-                            if (pflag == false)
+                            if (paused == false)
                             {
                                 return null;
                             }                            
-                            pflag = false;
+                            paused = false;
                             CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Resumed");
                             host.Broadcast(fml);
                         }
                     }
                     else {
-                        if (pflag) {
+                        if (paused) {
                             return new CAReceiverStatusMessage(OperationMode.Response, "Service Paused");
                         }
 
@@ -1212,9 +1212,9 @@ namespace DataReceiver
 
                         foreach (DeviceInterface di in cia)
                         {
-                            ret.Append(di.Adaptor1.GetDeviceName() + "\r");
-                            ret.Append((di.Adaptor1.InBatch()) ? "In Batch\r" : "Not In Batch\r");
-                            ret.Append((di.Adaptor1.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
+                            ret.Append(di.Adaptor.GetDeviceName() + "\r");
+                            ret.Append((di.Adaptor.InBatch()) ? "In Batch\r" : "Not In Batch\r");
+                            ret.Append((di.Adaptor.InSubBatch()) ? "In Subbatch\r" : "Not In Subbatch\r");
                             ret.Append("Sockets:\r");
                             foreach (Socket s in di.dataSockets.ToArray())
                             {
@@ -1234,7 +1234,7 @@ namespace DataReceiver
 
         private void time_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (pflag)
+            if (paused)
             {
                 CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
                 host.Broadcast(fml);
