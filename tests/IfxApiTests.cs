@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The client library (003) as the viewer uses it, against the receiver and a device.
+    /// The client library (ApiDefs) as the viewer uses it, against the receiver and a device.
     /// </summary>
     public class IfxApiTests
     {
