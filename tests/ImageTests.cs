@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The image library (004) on images the tests make: grey bars on a light background.
+    /// The image library (BitonalConverter) on images the tests make: grey bars on a light background.
     /// </summary>
     public class ImageTests
     {

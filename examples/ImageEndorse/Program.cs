@@ -1,4 +1,4 @@
-// Example of the image library (004), which no program of the suite calls.
+// Example of the image library (BitonalConverter), which no program of the suite calls.
 //
 //   ImageEndorse <image> <output> <outputType> <outDepth> <singleStrip 0|1> [endorsement line ...]
 //       outputType 0/1/2 = TIFF none/G4/LZW, 10 = JPEG, 11 = BMP; outDepth 1 or 8; with endorsement lines

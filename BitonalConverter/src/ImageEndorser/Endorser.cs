@@ -17,7 +17,7 @@ namespace ImageEndorser
     {
         public unsafe int convertImageDraw(string base64image, string[] endorsements, byte* outputImage, int outputSize, int outputType, int quality, int endOrgnX, int endOrgnY, int endOrnt, int endSize, int outDepth, int forceSingleStrip)
         {
-            byte[] output = endorse(base64image, endorsements, outputType, quality, endOrgnX, endOrgnY, endOrnt, endSize, outDepth, true, forceSingleStrip == 0 ? false : true);
+            byte[] output = endorse(base64image, endorsements, outputType, quality, endOrgnX, endOrgnY, endOrnt, endSize, outDepth, true, forceSingleStrip != 0);
             if (output.Length > outputSize)
                 return 0;
             for (int i = 0; i < output.Length; i++)
@@ -29,7 +29,7 @@ namespace ImageEndorser
 
         public unsafe int convertImage(string base64image, byte* outputImage, int outputSize, int outputType, int quality, int outDepth, int forceSingleStrip)
         {
-            byte[] output = endorse(base64image, null, outputType, quality, 0, 0, 0, 0, outDepth, false, forceSingleStrip == 0 ? false : true);
+            byte[] output = endorse(base64image, null, outputType, quality, 0, 0, 0, 0, outDepth, false, forceSingleStrip != 0);
             if (output.Length > outputSize)
                 return 0;
             for (int i = 0; i < output.Length; i++)

@@ -73,7 +73,7 @@ namespace BitonalConverter
                 top = endOrgnY;
                 left = (int)(endOrgnX - minSize.Width * (endorsements.Length - 1));
                 bottom = (int)(endOrgnY + minSize.Height);
-                right = (int)(endOrgnX + minSize.Width); ;
+                right = (int)(endOrgnX + minSize.Width);
             }
 
             if (left < 0)
