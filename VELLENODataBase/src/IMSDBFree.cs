@@ -209,9 +209,9 @@ namespace VELLENODataBase
         {
             try
             {
-                Int64 noteel = CurrentBatchData.AddNote(NoteID, BatchIDGenerator.Next(), i64CurrentSubBatch, i64FrontImageID, i64RearImageID, SerialNumber, Denomination, Currency, SequenceNumber);
+                Int64 storedNoteID = CurrentBatchData.AddNote(NoteID, BatchIDGenerator.Next(), i64CurrentSubBatch, i64FrontImageID, i64RearImageID, SerialNumber, Denomination, Currency, SequenceNumber);
                 SaveInProcFile();
-                return noteel;
+                return storedNoteID;
             }
             catch
             {
@@ -226,9 +226,9 @@ namespace VELLENODataBase
         {
             try
             {
-                Int64 checkel = CurrentBatchData.AddCheck(CheckID, BatchIDGenerator.Next(), i64CurrentSubBatch, i64FrontImageID, i64RearImageID, MicrNumber, Currency, SequenceNumber, amount,modified);
+                Int64 storedCheckID = CurrentBatchData.AddCheck(CheckID, BatchIDGenerator.Next(), i64CurrentSubBatch, i64FrontImageID, i64RearImageID, MicrNumber, Currency, SequenceNumber, amount,modified);
                 SaveInProcFile();
-                return checkel;
+                return storedCheckID;
             }
             catch
             {
