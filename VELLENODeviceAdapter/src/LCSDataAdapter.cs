@@ -36,9 +36,9 @@ namespace VELLENODeviceAdapter
             {
                 DeviceType = "LCS";
                 XDocument xdoc = XDocument.Load(sFilePath);
-                var sActivationXmlAsStr = from devices in xdoc.Descendants("DeviceType")
+                var deviceTypes = from devices in xdoc.Descendants("DeviceType")
                                           select devices.Value;
-                foreach (var value in sActivationXmlAsStr)
+                foreach (var value in deviceTypes)
                 {
                     if (value.Equals(DeviceType))
                     {
@@ -1412,7 +1412,7 @@ namespace VELLENODeviceAdapter
         {
             string batchNumber = msgElements[2];
             string unsorted = msgElements[3];
-            string d5 = msgElements[4];
+            string checkCount = msgElements[4];
             List<string> currency = new List<string>();
             List<string> tally = new List<string>();
             for (var i = 5; i < msgElements.Length; i += 2)
@@ -1423,7 +1423,7 @@ namespace VELLENODeviceAdapter
 
             if (ApplicationMessageEvent != null)
             {
-                ApplicationMessageEvent(new CountValues(OperationMode.READY_TO_PROCESS, batchNumber, unsorted, d5, currency, tally));
+                ApplicationMessageEvent(new CountValues(OperationMode.READY_TO_PROCESS, batchNumber, unsorted, checkCount, currency, tally));
             }
         }
 
@@ -1711,8 +1711,8 @@ namespace VELLENODeviceAdapter
                 {
                     DataRow newRow = dtValDocs.NewRow();
                     newRow["DeviceID"] = DeviceID;
-                    newRow["BatchNumber"] = (string)ActiveBatch.BatchNumber.ToString();
-                    newRow["SubBatchNumber"] = (string)ActiveBatch.ActiveSubBatch.SubBatchNumber.ToString();
+                    newRow["BatchNumber"] = ActiveBatch.BatchNumber.ToString();
+                    newRow["SubBatchNumber"] = ActiveBatch.ActiveSubBatch.SubBatchNumber.ToString();
                     newRow["DocumentNumber"] = msgs[i];
 
                     string documentNumber = msgs[i];
@@ -2200,7 +2200,7 @@ namespace VELLENODeviceAdapter
                             if (dataStruct.documentFacing == LCSDataFileParsing.Facing.FRONT_SIDE)
                             {
                                 if ((docid = Database.InsertTicket(dataStruct.SnMCnTn, newDoc.DocID, returnedID, 0, i64CurrentSubBatch,
-                                    (Int32)dataStruct.sequenceNumber)) != (long)newDoc.DocID)
+                                    (Int32)dataStruct.sequenceNumber)) != newDoc.DocID)
                                     return false;
 
                                 ActiveBatch.ActiveSubBatch.AddToInsertedDocs(dataStruct.sequenceNumber, docid, true, false);
@@ -2209,7 +2209,7 @@ namespace VELLENODeviceAdapter
                             else if (dataStruct.documentFacing == LCSDataFileParsing.Facing.BACK_SIDE)
                             {
                                 if ((docid = Database.InsertTicket(dataStruct.SnMCnTn, newDoc.DocID, 0, returnedID, i64CurrentSubBatch,
-                                                (Int32)dataStruct.sequenceNumber)) != (long)newDoc.DocID)
+                                                (Int32)dataStruct.sequenceNumber)) != newDoc.DocID)
                                     return false;
 
                                 ActiveBatch.ActiveSubBatch.AddToInsertedDocs(dataStruct.sequenceNumber, docid, false, true);
@@ -2247,7 +2247,7 @@ namespace VELLENODeviceAdapter
                             {
                                 if ((docid = Database.InsertNote(dataStruct.Currency, newDoc.DocID, returnedID, 0, i64CurrentSubBatch,
                                         dataStruct.SnMCnTn, dataStruct.denomination, (Int32)dataStruct.sequenceNumber,
-                                        dataStruct.series)) != (long)newDoc.DocID)
+                                        dataStruct.series)) != newDoc.DocID)
                                     return false;
 
                                 ActiveBatch.ActiveSubBatch.AddToInsertedDocs(dataStruct.sequenceNumber, docid, true, false);
@@ -2257,7 +2257,7 @@ namespace VELLENODeviceAdapter
                             {
                                 if ((docid = Database.InsertNote(dataStruct.Currency, newDoc.DocID, 0, returnedID, i64CurrentSubBatch,
                                         dataStruct.SnMCnTn, dataStruct.denomination, (Int32)dataStruct.sequenceNumber,
-                                        dataStruct.series)) != (long)newDoc.DocID)
+                                        dataStruct.series)) != newDoc.DocID)
                                     return false;
 
                                 ActiveBatch.ActiveSubBatch.AddToInsertedDocs(dataStruct.sequenceNumber, docid, false, true);
