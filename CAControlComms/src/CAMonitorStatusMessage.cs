@@ -59,7 +59,7 @@ namespace CAControlComms
             }
         }
         private String processor;
-        public String Processor
+        public String Proccessor
         {
             get
             {
