@@ -102,8 +102,6 @@ namespace VELLENOCommon
             try
             {
                 // Start of socket code to replace remoting
-                Int32 PortNumber = portNumber;
-
                 Connection = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
 
                 IPAddress iTest = null;
@@ -122,7 +120,7 @@ namespace VELLENOCommon
                 }
                 else
                 {
-                    Connection.Connect(sConnectionString, PortNumber);
+                    Connection.Connect(sConnectionString, portNumber);
                 }
                 if (Connection.Connected)
                 {
