@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The viewer (009) as its user runs it: its window on a thread of its own, its buttons clicked.
+    /// The viewer (DalvoRia) as its user runs it: its window on a thread of its own, its buttons clicked.
     /// </summary>
     public class ViewerTests
     {
