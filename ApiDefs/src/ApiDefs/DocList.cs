@@ -247,7 +247,7 @@ namespace ApiDefs
 
         public bool IsSqnumListEmpty()
         {
-            return valSqnumCount <= 0 ? true : false;
+            return valSqnumCount <= 0;
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace ApiDefs
 
         public bool IsDocListEmpty()
         {
-            return docCount <= 0 ? true : false;
+            return docCount <= 0;
         }
 
         public bool IsDocValid(uint sqnum)
