@@ -473,14 +473,14 @@ namespace VELLENODeviceAdapter
 
         public override bool InBatch()
         {
-            return (ActiveBatch == null ? false : true);
+            return ActiveBatch != null;
         }
 
         public override bool InSubBatch()
         {
             try
             {
-                return (ActiveBatch.ActiveSubBatch == null ? false : true);
+                return ActiveBatch.ActiveSubBatch != null;
             }
             catch { return false; }
         }
@@ -1926,7 +1926,7 @@ namespace VELLENODeviceAdapter
                     FlexLog.WriteLine("Batch data set batchid = " + i64CurrentBatch, FlexLog.LogLevel.INFO, DeviceID);
                 }
 
-                return (ActiveBatch.BatchEndTime == null ? false : true);
+                return ActiveBatch.BatchEndTime != null;
             }
             catch (Exception e)
             {
@@ -2033,7 +2033,7 @@ namespace VELLENODeviceAdapter
                         ActiveBatch.ActiveSubBatch.SubBatchStartTime, ActiveBatch.ActiveSubBatch.SubBatchEndTime,
                         ActiveBatch.ActiveSubBatch.SubBatchDocumentCount, fields);
                 }
-                return (ActiveBatch.ActiveSubBatch.SubBatchEndTime == null ? false : true);
+                return ActiveBatch.ActiveSubBatch.SubBatchEndTime != null;
             }
             catch (Exception e)
             {
