@@ -1083,8 +1083,7 @@ namespace DataReceiver
                                 return null;
                             }
                             paused = true;
-                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
-                            host.Broadcast(fml);
+                            host.Broadcast(new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused"));
                         }
 
                         if (((CAReceiverStatusMessage)msg).ServiceStatus.Equals("Resume"))
@@ -1094,8 +1093,7 @@ namespace DataReceiver
                                 return null;
                             }                            
                             paused = false;
-                            CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Resumed");
-                            host.Broadcast(fml);
+                            host.Broadcast(new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Resumed"));
                         }
                     }
                     else {
@@ -1113,8 +1111,7 @@ namespace DataReceiver
                                 inSubBatch++;
                         }
                         Licensing licensing = new Licensing();
-                        CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Response, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
-                        return fml;
+                        return new CAReceiverStatusMessage(OperationMode.Response, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
 
                     }
                     break;
@@ -1125,8 +1122,7 @@ namespace DataReceiver
                         host.Broadcast(new CALogConfigMessage(OperationMode.Broadcast, ((CALogConfigMessage)msg).ConsoleLogging, ((CALogConfigMessage)msg).FileLogging, ((CALogConfigMessage)msg).FileLoggingPath));
                     }
                     else {
-                        CALogConfigMessage fml = (CALogConfigMessage)CALogOut.BuildLoggingMessage();
-                        return fml;
+                        return CALogOut.BuildLoggingMessage();
                     }
                     break;
 
@@ -1236,8 +1232,7 @@ namespace DataReceiver
         {
             if (paused)
             {
-                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused");
-                host.Broadcast(fml);
+                host.Broadcast(new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Paused"));
             }
             else
             {
@@ -1251,8 +1246,7 @@ namespace DataReceiver
                         inSubBatch++;
                 }
                 Licensing licensing = new Licensing(true);
-                CAReceiverStatusMessage fml = new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining);
-                host.Broadcast(fml);
+                host.Broadcast(new CAReceiverStatusMessage(OperationMode.Broadcast, "Service Running", devices.Count, inBatch, inSubBatch, licensing.ConnectionLimit, licensing.DemoMode, licensing.DemoDurationRemaining));
             }
         }
     }
