@@ -974,8 +974,7 @@ namespace CAControlComms
         {
             // Only the console flag, file flag, level and path are carried; socket settings are
             // not part of the message.
-            CALogConfigMessage myMsg = new CALogConfigMessage(OperationMode.Response, CALogOut.ConsoleLogging, CALogOut.FileLogging, CALogOut.LoggingLevel, CALogOut.sBaseLogPath);
-            return myMsg;
+            return new CALogConfigMessage(OperationMode.Response, CALogOut.ConsoleLogging, CALogOut.FileLogging, CALogOut.LoggingLevel, CALogOut.sBaseLogPath);
         }
         #endregion
         #region SetLoggingFromMessage - Configures logging from a message
