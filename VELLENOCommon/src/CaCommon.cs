@@ -539,8 +539,7 @@ namespace VELLENOCommon
 			SqlCommand command = new SqlCommand(sQuery, sqlConn);
 			// Returns null when the query yields no rows; a DBNull or non-string value throws
 			// InvalidCastException.
-			string sResult = (string)command.ExecuteScalar();
-			return sResult;
+			return (string)command.ExecuteScalar();
 		}
 
 		/// <summary>
@@ -553,8 +552,7 @@ namespace VELLENOCommon
 			SqlCommand command = new SqlCommand(sQuery, sqlConn);
 			// The column must be SQL int; no rows or DBNull throws, and bigint or decimal values
 			// fail the unboxing cast.
-			int iResult = (int)command.ExecuteScalar();
-			return iResult;
+			return (int)command.ExecuteScalar();
 		}
 
 		/// <summary>
@@ -567,8 +565,7 @@ namespace VELLENOCommon
 			SqlCommand command = new SqlCommand(sQuery, sqlConn);
 			// Same rules as ExecuteIntScalar, but the command waits without limit.
 			command.CommandTimeout = 0;
-			int iResult = (int)command.ExecuteScalar();
-			return iResult;
+			return (int)command.ExecuteScalar();
 		}
 
 		/// <summary>
